@@ -1,0 +1,7 @@
+namespace CommonModules
+{
+    public interface ICustomCommand
+    {
+        void ExecuteCustomCommand();
+    }
+}

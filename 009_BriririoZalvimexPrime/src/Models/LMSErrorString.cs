@@ -1,0 +1,9 @@
+using System.ServiceModel;
+
+namespace Briririo.Zalvimex.Prime.Models
+{
+    public class LMSErrorString
+    {
+        public string Message { get; set; }
+    }
+}
