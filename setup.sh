@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Makes the install-time state that the product's installer would write (run as root, before any start).
+# Under Mono the registry is file based; run with the same MONO_REGISTRY_PATH (if any) as the programs.
+# GFC_ROOT (default /var/lib/gfc) holds the install, debug-log and config folders.
+set -euo pipefail
+GFC_ROOT=${GFC_ROOT:-/var/lib/gfc}
+mkdir -p "$GFC_ROOT/install" "$GFC_ROOT/logs" "$GFC_ROOT/config"
+
+# HKLM\Software\Briririo: install folders and version.
+csharp -e '
+var k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Briririo");
+k.SetValue("InstallationDir", "'"$GFC_ROOT/install"'");
+k.SetValue("DebugLogDir", "'"$GFC_ROOT/logs"'");
+k.SetValue("ConfigDir", "'"$GFC_ROOT/config"'");
+k.SetValue("Version_MAJ", "1"); k.SetValue("Version_MIN", "0"); k.SetValue("Version_PATCH", "0"); k.SetValue("Version_BUILD", "0");
+'
