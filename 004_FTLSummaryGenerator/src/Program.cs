@@ -41,7 +41,9 @@ namespace FTLSummaryGenerator
                 FileLogger.Instance.Info("FTLSummaryGenerator initiated.");
                 ExecuteTask();
             });
-            // Keeps the process alive so the scheduled tasks can fire. Any key press ends it.
+            // Keeps the process alive so the scheduled tasks can fire. Any key press ends it; with no
+            // console to read (input redirected, as under a service host) it waits for ever.
+            if (Console.IsInputRedirected) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
             Console.ReadKey();
         }
 
