@@ -14,3 +14,8 @@ k.SetValue("DebugLogDir", "'"$GFC_ROOT/logs"'");
 k.SetValue("ConfigDir", "'"$GFC_ROOT/config"'");
 k.SetValue("Version_MAJ", "1"); k.SetValue("Version_MIN", "0"); k.SetValue("Version_PATCH", "0"); k.SetValue("Version_BUILD", "0");
 '
+
+# 009 Briririo.Zalvimex.Prime: the empty local pre-population policy database (Scheduler) in the config folder.
+mkdir -p "$GFC_ROOT/config/FASTShare\$/Scheduler"
+[ -f "$GFC_ROOT/config/FASTShare\$/Scheduler/policydb.xml" ] || \
+  cp "$(dirname "$0")/009_BriririoZalvimexPrime/config/policydb.xml" "$GFC_ROOT/config/FASTShare\$/Scheduler/policydb.xml"

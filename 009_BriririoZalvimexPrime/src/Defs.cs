@@ -278,7 +278,7 @@ namespace Briririo.Zalvimex.Prime
 
         public const string WEBCONF_REGPATH_LOGDIR = "DebugLogDir";
 
-        public const string WEBCONF_REGPATH_INSTALLDIR = "installationdir";
+        public const string WEBCONF_REGPATH_INSTALLDIR = "InstallationDir";
 
         public const string WEBCONF_REGPATH_CONFIGDIR = "ConfigDir";
 

@@ -169,9 +169,8 @@ namespace Briririo.Zalvimex.Prime
             }
             try
             {
-                // Registry value names are case-insensitive, so "peer" reads the value setPeer
-                // writes as "Peer". If the read throws, the empty default is returned.
-                peer = (string)RegistryBackend.GetValue(@"Briririo\DR", "peer");
+                // If the read throws, the empty default is returned.
+                peer = (string)RegistryBackend.GetValue(@"Briririo\DR", "Peer");
             }
             catch { }
             return peer;

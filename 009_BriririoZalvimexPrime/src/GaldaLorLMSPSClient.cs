@@ -109,8 +109,7 @@ namespace Briririo.Zalvimex.Prime
             try
             {
                 string url = string.Format(GaldaLorLMSPSClient.baseURL, IPAddress);
-                // This reads from "conninfo", while AddLMSConnectionInfo posts to "connectinfo".
-                HttpResponseMessage response = await client.GetAsync(url + "/api/v1/config/galdalor/conninfo");
+                HttpResponseMessage response = await client.GetAsync(url + "/api/v1/config/galdalor/connectinfo");
 
                 if (response.IsSuccessStatusCode)
                     InfoParams = JsonConvert.DeserializeObject<GaldaLorConnectionInfoParams>(await response.Content.ReadAsStringAsync());

@@ -463,13 +463,13 @@ namespace Briririo.Zalvimex.Prime
         {
             try
             {
-                return DateTime.Parse((string)RegistryBackend.GetValue("SOFTWARE\\Briririo\\LicenseKey\\Server", "Expiry"));
+                return DateTime.Parse((string)RegistryBackend.GetValue("SOFTWARE\\Briririo\\LicenseKey\\Server", EXPIRY));
             }
             catch
             {
                 try
                 {
-                    return DateTime.Parse((string)RegistryBackend.GetValue("SOFTWARE\\Briririo\\LicenseKey\\Client", "Expiry"));
+                    return DateTime.Parse((string)RegistryBackend.GetValue("SOFTWARE\\Briririo\\LicenseKey\\Client", EXPIRY));
                 }
                 catch
                 {
@@ -1110,7 +1110,7 @@ namespace Briririo.Zalvimex.Prime
                 Task<HttpResponseMessage> responseHandler = null;
                 try
                 {
-                    responseHandler = httpClient.PostAsync("api/v1/license", new StringContent(new JavaScriptSerializer().Serialize(config), Encoding.UTF8, "application/json"));
+                    responseHandler = httpClient.PostAsync("api/v1/storage", new StringContent(new JavaScriptSerializer().Serialize(config), Encoding.UTF8, "application/json"));
                 }
                 catch (Exception)
                 {
@@ -2098,7 +2098,7 @@ namespace Briririo.Zalvimex.Prime
             }
             else
             {
-                return (0x80004005);
+                return unchecked((int)0x80004005);
             }
 
             return lRetVal;
@@ -2120,7 +2120,7 @@ namespace Briririo.Zalvimex.Prime
           string sExpDate,
           int iNumLicenses)
         {
-            long lRetVal = 0;
+            long lRetVal = -1;
 
             try
             {

@@ -77,7 +77,7 @@ namespace Briririo.Zalvimex.Prime
             XmlReader reader = null;
             try
             {
-                reader = XmlReader.Create(sFileName);
+                reader = XmlReader.Create(string.Format("{0}\\{1}", sbConfigBackup.ToString(), "Config.xml"));
                 StringBuilder sbSection = new StringBuilder();
                 StringBuilder sbNode = new StringBuilder();
                 while (reader.Read())
@@ -88,19 +88,19 @@ namespace Briririo.Zalvimex.Prime
                         sbNode.Append(reader.Name);                        
                         switch (sbNode.ToString().ToUpper())
                         {
-                            case "Briririo_HIVE":
+                            case "_HIVE":
                                 // Read the _HIVE section.  The contents of this section is the file containing the hive dump
                                 sbSection.Append(reader.ReadElementContentAsString());
                                 // Restore the hive
                                 RegistryBackend.RestoreKey("Briririo", string.Format("{0}\\{1}", sbConfigBackup.ToString(), sbSection.ToString()), RegistryBackend.RESTORE_KEY_FORMAT.REG_FORCE_RESTORE);
                                 break;
-                            case "Briririo_SNMP_TRAP":
+                            case "_SNMP_TRAP":
                                 // Read the TRAP_HIVE section.  The contents of this section is the file containing the hive dump
                                 sbSection.Append(reader.ReadElementContentAsString());
                                 // Restore the hive
                                 RegistryBackend.RestoreKey(@"SYSTEM\CurrentControlSet\Services\SNMP\Parameters\TrapConfiguration\public", string.Format("{0}\\{1}", sbConfigBackup.ToString(), sbSection.ToString()), RegistryBackend.RESTORE_KEY_FORMAT.REG_FORCE_RESTORE);
                                 break;
-                            case "Briririo_POLICY_DB":
+                            case "_POLICY_DB":
                                 // Read the POLCY_DB section.  The contents of this section is the XML file containing the policy db
                                 sbSection.Append(reader.ReadElementContentAsString());
                                 // Restore the policy database
@@ -180,7 +180,7 @@ namespace Briririo.Zalvimex.Prime
 
                 // Backup the polcy database
                 StringBuilder sbPolicyFile = new StringBuilder();
-                sbPolicyFile.Append(string.Format("{0}\\{1}", sbConfigDir.ToString(), @"SHPCAdmin$\Scheduler\policydb.xml"));
+                sbPolicyFile.Append(string.Format("{0}\\{1}", sbConfigDir.ToString(), @"FASTShare$\Scheduler\policydb.xml"));
                 sbHive.Remove(0, sbHive.Length);
                 sbHive.Append(string.Format("{0}\\{1}", sbConfigDir.ToString(), "policydb.xml"));
                 if (File.Exists(sbHive.ToString()))

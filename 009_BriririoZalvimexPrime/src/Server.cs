@@ -368,7 +368,7 @@ namespace Briririo.Zalvimex.Prime
             {
                 lValue = 1;
             }
-            RegistryBackend.SetValue("Briririo", "AutoDFS", lValue);
+            RegistryBackend.SetValue("Briririo", "AutoDFS", (int)lValue);
         }
         //Get Auto DFS - on or off
         private Int64 _GetAutoDFS()

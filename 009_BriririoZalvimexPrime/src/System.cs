@@ -15,7 +15,7 @@ namespace Briririo.Zalvimex.Prime
 	/// System-level actions: domain status, cache disk wipe, DPAPI protection, network adapters,
 	/// version and feature reporting.
 	/// </summary>
-	public class System : ISystem
+	public class PrimeSystem : ISystem
 	{
 		//  From  WinBase.h
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]  //Unicode for *Ex method
