@@ -20,7 +20,13 @@ namespace RFASTSetupWizard
     public enum LicenseConfigType
     {
         LEGACY,
-        LMS
+        LMS,
+        GetLicenseFromFile = LEGACY
+    }
+
+    public enum MenuID
+    {
+        License = 1
     }
 
     public enum MenuStatus

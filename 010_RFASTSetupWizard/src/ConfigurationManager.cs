@@ -87,7 +87,7 @@ namespace RFASTSetupWizard
             CreateRegistryEntry();
 
             //Core Configurations
-            if (LicSerServerRole.Contains(SERVERROLE.Storage.ToString().ToLower()))
+            if (LicSerServerRole.Contains(SERVERROLE.CORE.ToString().ToLower()))
             {
                 // The service account step is skipped, with no menu image change, when domain,
                 // user or password is null or empty. The backend step still runs.
@@ -141,7 +141,7 @@ namespace RFASTSetupWizard
             }
 
             //Edge configurations
-            if (LicSerServerRole.Contains(SERVERROLE.Cache.ToString().ToLower()))
+            if (LicSerServerRole.Contains(SERVERROLE.EDGE.ToString().ToLower()))
             {
                 //edge configuration
                 WizardPage _edgCfg = MainWindow.menus.Skip(3).First();

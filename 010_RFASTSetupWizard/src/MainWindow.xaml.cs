@@ -51,12 +51,12 @@ namespace RFASTSetupWizard
         /// </summary>
         public static void setMenues()
         {
-            if (ConfigurationManager.LicSerServerRole == Briririo.Zalvimex.Prime.SERVERROLE.Storage.ToString().ToLower())
+            if (ConfigurationManager.LicSerServerRole == Briririo.Zalvimex.Prime.SERVERROLE.CORE.ToString().ToLower())
             {
                 //Don't configure Edge
                 menus.Skip(3).First().IsEnabled = false;
             }
-            else if (ConfigurationManager.LicSerServerRole == Briririo.Zalvimex.Prime.SERVERROLE.Cache.ToString().ToLower())
+            else if (ConfigurationManager.LicSerServerRole == Briririo.Zalvimex.Prime.SERVERROLE.EDGE.ToString().ToLower())
             {
                 //Don't configure core
                 menus.Skip(1).First().IsEnabled = false;

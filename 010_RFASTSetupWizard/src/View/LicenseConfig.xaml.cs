@@ -28,7 +28,7 @@ namespace RFASTSetupWizard.View
         public LicenseConfig()
         {
             InitializeComponent();
-            m_license = new License();
+            m_license = new Briririo.Zalvimex.Prime.License();
             txtMessage.Text = "";
             PanelLegacyLicensing.Visibility = Visibility.Collapsed;
             PanelLicenseManager.Visibility = Visibility.Visible;

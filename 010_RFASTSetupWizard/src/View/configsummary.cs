@@ -14,6 +14,9 @@ namespace RFASTSetupWizard.View
     /// </summary>
     public partial class ConfigSummary : UserControl, IPageUserControl
     {
+        // This machine's role as Tum\Client\Sysid Isclient gives it, not a licensed role.
+        private enum SERVERROLE { VCLIENT, VSERVER }
+
         private ILicense m_license;
 
         public ConfigSummary()
