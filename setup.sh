@@ -19,3 +19,15 @@ k.SetValue("Version_MAJ", "1"); k.SetValue("Version_MIN", "0"); k.SetValue("Vers
 mkdir -p "$GFC_ROOT/config/FASTShare\$/Scheduler"
 [ -f "$GFC_ROOT/config/FASTShare\$/Scheduler/policydb.xml" ] || \
   cp "$(dirname "$0")/009_BriririoZalvimexPrime/config/policydb.xml" "$GFC_ROOT/config/FASTShare\$/Scheduler/policydb.xml"
+
+# --- 005 GfcCIAgentService: what the monitoring agent's and the licence server's installers would write ---
+# HKLM\Software\Briririo\CIConfig: where the agent uploads (CIBaseUrl, CIApiKey). Here the base URL points at the
+# loopback Cloud Insights ingest stand-in (stubs/CloudInsightsIngest, started with the same key, see README).
+# HKLM\Software\Briririo\LicenseServer: present on a node that hosts the licence server (007), so the agent
+# adds "lms" to its role and reads the licence summary from https://127.0.0.1/lms/api/v1/license.
+csharp -e '
+var ci = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Briririo\CIConfig");
+if (ci.GetValue("CIBaseUrl") == null) ci.SetValue("CIBaseUrl", "http://127.0.0.1:8090");
+if (ci.GetValue("CIApiKey") == null) ci.SetValue("CIApiKey", "local-ci-key");
+Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Briririo\LicenseServer").Close();
+'

@@ -188,7 +188,7 @@ namespace GfcCIAgentService
 
                         Type coreFileType = typeof(CoreFileTransferSummary);
                         InfluxDataFormat influxDataFormat = new InfluxDataFormat();
-                        influxDataFormat = DataCollectors.ObjectBasedDataCollector(coreFileType, coreFileTransfer, true);
+                        influxDataFormat = DataBuilderHelper.ObjectBasedDataBuilder(coreFileType, coreFileTransfer, true);
 
                         dataPointList.Add(influxDataFormat);
                     }
@@ -235,6 +235,10 @@ namespace GfcCIAgentService
                                 // String values keep the text after the colon without trimming, so
                                 // a leading space remains.
                                 prop.SetValue(obj, Convert.ToInt32(rowData[1]), null);
+                            }
+                            else if (prop.PropertyType == typeof(System.UInt64))
+                            {
+                                prop.SetValue(obj, Convert.ToUInt64(rowData[1]), null);
                             }
                             else if (prop.PropertyType == typeof(System.Double))
                             {
@@ -283,7 +287,7 @@ namespace GfcCIAgentService
 
                         Type coreFileType = typeof(EdgeFileTransferSummary);
                         InfluxDataFormat influxDataFormat = new InfluxDataFormat();
-                        influxDataFormat = DataCollectors.ObjectBasedDataCollector(coreFileType, coreFileTransfer, true);
+                        influxDataFormat = DataBuilderHelper.ObjectBasedDataBuilder(coreFileType, coreFileTransfer, true);
 
                         dataPointList.Add(influxDataFormat);
                     }
@@ -322,6 +326,10 @@ namespace GfcCIAgentService
                             {
 
                                 prop.SetValue(obj, Convert.ToInt32(rowData[1]), null);
+                            }
+                            else if (prop.PropertyType == typeof(System.UInt64))
+                            {
+                                prop.SetValue(obj, Convert.ToUInt64(rowData[1]), null);
                             }
                             else if (prop.PropertyType == typeof(System.Double))
                             {

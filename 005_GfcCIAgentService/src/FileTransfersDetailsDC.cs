@@ -23,9 +23,9 @@ namespace GfcCIAgentService
         }
         public IList<InfluxDataFormat> Collect()
         {
-            // The saved index is shared with EventLogDataCollector. Both read it and move it
-            // forward, so each starts where the other last stopped, including that entry.
-            int LastEventLogIndex = Globals.LastEventLogIndex;
+            // The saved index is this collector's own, so EventLogDataCollector moving its index
+            // forward does not hide entries from it. It starts where it last stopped, including that entry.
+            int LastEventLogIndex = Globals.LastFileTransferLogIndex;
             EventLog eventLog = new EventLog() { Log = "Briririo" };
             try
             {
@@ -55,10 +55,10 @@ namespace GfcCIAgentService
 
                     // The index advances even when a helper failed, because the helpers log and
                     // swallow their errors.
-                    Globals.LastEventLogIndex = eventLogEntries.Max<EventLogEntry>(t => t.Index);
+                    Globals.LastFileTransferLogIndex = eventLogEntries.Max<EventLogEntry>(t => t.Index);
                 }
 
-                PrilaRiaLogger.Instance.log.Information("[FileTransfersDetailsDC.Collect()]Last event logindex that is logged in CI. LastEventLogIndex : " + Globals.LastEventLogIndex.ToString());
+                PrilaRiaLogger.Instance.log.Information("[FileTransfersDetailsDC.Collect()]Last event logindex that is logged in CI. LastEventLogIndex : " + Globals.LastFileTransferLogIndex.ToString());
 
             }
             catch (Exception ex)
@@ -217,12 +217,14 @@ namespace GfcCIAgentService
                     {
                         if (pInfo.Name.ToLower() == rowTokens[0].ToString().ToLower())
                         {
-                            // Only int and Double are converted; surrounding spaces are accepted,
+                            // Only int, ulong and Double are converted; surrounding spaces are accepted,
                             // and the current culture sets the decimal separator. Other types get
                             // the raw string, and SetValue throws unless the property accepts a
                             // string.
                             if (pInfo.PropertyType == typeof(int))
                                 pInfo.SetValue(edgeFileTransferSummary, Convert.ToInt32(rowTokens[1]));
+                            else if (pInfo.PropertyType == typeof(ulong))
+                                pInfo.SetValue(edgeFileTransferSummary, Convert.ToUInt64(rowTokens[1]));
                             else if (pInfo.PropertyType == typeof(Double))
                                 pInfo.SetValue(edgeFileTransferSummary, Convert.ToDouble(rowTokens[1]));
                             else

@@ -41,7 +41,7 @@ namespace GfcCIAgentService
                     {
                         Type GFCType = typeof(GFCServices);
                         influxdata = new InfluxDataFormat();
-                        influxdata = DataCollectors.ObjectBasedDataCollector(GFCType, item, true);
+                        influxdata = DataBuilderHelper.ObjectBasedDataBuilder(GFCType, item, true);
                         dataPointList.Add(influxdata);
                     }
                     catch
@@ -59,7 +59,7 @@ namespace GfcCIAgentService
                         {
                             Type GFCType = typeof(ConnectedEdges);
                             InfluxDataFormat data = new InfluxDataFormat();
-                            data = DataCollectors.ObjectBasedDataCollector(GFCType, item, true);
+                            data = DataBuilderHelper.ObjectBasedDataBuilder(GFCType, item, true);
                             dataPointList.Add(data);
                         }
                         catch
@@ -94,7 +94,7 @@ namespace GfcCIAgentService
                             PrilaRiaLogger.Instance.log.Information("Final ConnectedCore List: FabricID : " + item.FabricID + ", IPAddress_FQDN : " + item.IPAddress_FQDN);
                             Type GFCType = typeof(ConnectedCores);
                             InfluxDataFormat data = new InfluxDataFormat();
-                            data = DataCollectors.ObjectBasedDataCollector(GFCType, item, true);
+                            data = DataBuilderHelper.ObjectBasedDataBuilder(GFCType, item, true);
                             dataPointList.Add(data);
                         }
                         catch
@@ -137,7 +137,7 @@ namespace GfcCIAgentService
                     {
                         Type GFCType = typeof(GFCServices);
                         InfluxDataFormat influxdata = new InfluxDataFormat();
-                        influxdata = DataCollectors.ObjectBasedDataCollector(GFCType, item, true);
+                        influxdata = DataBuilderHelper.ObjectBasedDataBuilder(GFCType, item, true);
                         dataPointList.Add(influxdata);
                     }
                     catch
@@ -215,7 +215,7 @@ namespace GfcCIAgentService
             try
             {
                 var msg = "";
-                influxdata = DataCollectors.PerformanceCounterDC("tum_process", "Process", "tum", out msg);
+                influxdata = DataBuilderHelper.PerformanceCounterDataBuilder("tum_process", "Process", "tum", out msg);
                 if (msg != "")
                 {
                     throw new Exception(msg);
@@ -293,7 +293,7 @@ namespace GfcCIAgentService
                 // Matches only shares whose instance name is a UNC path ending in "\FASTData".
                 // Failures are logged, and an empty InfluxDataFormat is still returned and added.
                 string query = @"SELECT * FROM Win32_PerfRawData_Counters_SMBServerShares Where Name = '\\\\*\\FASTData'";
-                DataCollectors.WMIDataCollector("smbserver", query, ref influxdata);
+                DataBuilderHelper.WMIBasedDataBuilder("smbserver", query, ref influxdata);
             }
             catch (Exception ex)
             {

@@ -3,6 +3,7 @@ using System.Net;
 using EventLoggerLib;
 using Newtonsoft.Json;
 using System.ServiceProcess;
+using FTLSummaryGenerator;
 
 namespace GfcCIAgentService
 {      
@@ -92,8 +93,8 @@ namespace GfcCIAgentService
         public string Share { get; set; }
         public string Core { get; set; }
         public int Count { get; set; }
-        public int MinSize { get; set; }
-        public int MaxSize { get; set; }
+        public ulong MinSize { get; set; }
+        public ulong MaxSize { get; set; }
         public double AvgSize { get; set; }
     }
 
@@ -106,8 +107,8 @@ namespace GfcCIAgentService
         public string Share { get; set; }
         public string Edge { get; set; }
         public int Count { get; set; }
-        public int MinSize { get; set; }
-        public int MaxSize { get; set; }
+        public ulong MinSize { get; set; }
+        public ulong MaxSize { get; set; }
         public double AvgSize { get; set; }
 
         /// <summary>
@@ -137,6 +138,8 @@ namespace GfcCIAgentService
                             // Checking whether the data (Property's Type) matches with the expected data type else convert before sending it further.
                             if (objPropertyInfo.PropertyType == typeof(int))
                                 objPropertyInfo.SetValue(objCoreFileTransferSummary, Convert.ToInt32(property[1]));
+                            else if (objPropertyInfo.PropertyType == typeof(ulong))
+                                objPropertyInfo.SetValue(objCoreFileTransferSummary, Convert.ToUInt64(property[1]));
                             else if (objPropertyInfo.PropertyType == typeof(double))
                                 objPropertyInfo.SetValue(objCoreFileTransferSummary, Convert.ToDouble(property[1]));
                             else
