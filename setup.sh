@@ -31,3 +31,83 @@ if (ci.GetValue("CIBaseUrl") == null) ci.SetValue("CIBaseUrl", "http://127.0.0.1
 if (ci.GetValue("CIApiKey") == null) ci.SetValue("CIApiKey", "local-ci-key");
 Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Briririo\LicenseServer").Close();
 '
+
+# --- 002 FastTool: what the TAFS driver and the FAST installer would give the support tool ---
+# HKLM\SOFTWARE\Briririo Version_* (REG_SZ), the TAFS driver's HKLM\TAFS\DirtyFiles (binary: 4-byte header,
+# UTF-16LE path, 4-byte trailer) and HKLM\TAFS\FileSets\<fileset> (binary: 32-byte header, UTF-16LE path;
+# "0:0" is skipped), and <DebugLogDir>/tafsState.xml, the dump "tafsutils.exe -d L:" would write.
+csharp -e '
+System.Func<int, string, int, byte[]> bin = (head, path, tail) => {
+    byte[] p = System.Text.Encoding.Unicode.GetBytes(path);
+    byte[] b = new byte[head + p.Length + tail];
+    System.Array.Copy(p, 0, b, head, p.Length);
+    return b; };
+Microsoft.Win32.RegistryKey k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("SOFTWARE\\Briririo");
+foreach (string[] v in new[] { new[] { "Version_MAJ", "4" }, new[] { "Version_MIN", "2" }, new[] { "Version_PATCH", "0" },
+                                new[] { "Version_FIX", "1" }, new[] { "Version_BUILD", "310" } })
+    if (k.GetValue(v[0]) == null) k.SetValue(v[0], v[1]);   // kept when the base part already wrote them
+k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("TAFS\\DirtyFiles");
+k.SetValue("1", bin(4, "L:\\fs1\\docs\\report.docx", 4));
+k.SetValue("2", bin(4, "L:\\fs1\\docs\\budget.xlsx", 4));
+k.SetValue("3", bin(4, "L:\\fs2\\cad\\part-17.dwg", 4));
+k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("TAFS\\FileSets\\fs1");
+k.SetValue("0:0", new byte[32]);
+k.SetValue("1:1", bin(32, "L:\\fs1\\docs\\report.docx", 0));
+k.SetValue("1:2", bin(32, "L:\\fs1\\docs\\notes.txt", 0));
+k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("TAFS\\FileSets\\fs2");
+k.SetValue("0:0", new byte[32]);
+k.SetValue("2:1", bin(32, "L:\\fs2\\cad\\part-17.dwg", 0));
+'
+fasttool_xmldir=$(csharp -e 'print(Microsoft.Win32.Registry.GetValue("HKEY_LOCAL_MACHINE\\SOFTWARE\\Briririo", "DebugLogDir", null) ?? "");')
+mkdir -p "${fasttool_xmldir:?HKLM SOFTWARE\Briririo DebugLogDir is not set}"
+cat > "$fasttool_xmldir/tafsState.xml" <<'XML'
+<?xml version="1.0" encoding="utf-8"?>
+<TAFSFsdStateInfo>
+  <TAFSFsdGlobalInfo>
+    <NTCSFsdFlags>0x0003FFFF</NTCSFsdFlags>
+    <OutstandingNonPagedAllocations>12</OutstandingNonPagedAllocations>
+    <OutstandingPagedAllocations>40</OutstandingPagedAllocations>
+    <MaxWGBytes>5242880</MaxWGBytes>
+    <TAFSPendingUpcallCount>0</TAFSPendingUpcallCount>
+  </TAFSFsdGlobalInfo>
+  <TAFSFsdVCBInfo>
+    <VCBFlags>0x00000001</VCBFlags>
+    <VCBOpenCount>3</VCBOpenCount>
+    <TAFSFsdFileSetInfo>
+      <FileSetName>fs1</FileSetName>
+      <Flags>0x00000003</Flags>
+      <State>4</State>
+    </TAFSFsdFileSetInfo>
+  </TAFSFsdVCBInfo>
+  <TAFSFsdFCBRootInfo>
+    <TAFSFsdFCBInfo id="1">
+      <FCBFlags>0x00001800</FCBFlags>
+      <TAFSFCBFlags>0x0C000000</TAFSFCBFlags>
+      <OpenHandleCount>1</OpenHandleCount>
+      <PtrCCBList>
+        <PtrCCB0>
+          <PtrObjectName>\fs1\docs\report.docx</PtrObjectName>
+          <CCBFlags>0x90000022</CCBFlags>
+          <TAFSCCBFlags>0x10000000</TAFSCCBFlags>
+        </PtrCCB0>
+      </PtrCCBList>
+    </TAFSFsdFCBInfo>
+    <TAFSFsdFCBInfo id="2">
+      <FCBFlags>0x00000018</FCBFlags>
+      <OpenHandleCount>0</OpenHandleCount>
+      <PtrCCBList>
+        <PtrCCB0>
+          <CCBFlags>0x00008000</CCBFlags>
+        </PtrCCB0>
+      </PtrCCBList>
+    </TAFSFsdFCBInfo>
+  </TAFSFsdFCBRootInfo>
+  <LogHeader>
+    <LogVersion>1</LogVersion>
+  </LogHeader>
+  <LogData>
+    <LogEntry>fs1 connected</LogEntry>
+    <LogEntry>report.docx lease acquired</LogEntry>
+  </LogData>
+</TAFSFsdStateInfo>
+XML

@@ -1957,25 +1957,25 @@ namespace FastTool
 
                         break;
 
-                    case 25:
+                    case 29:
                         if ((retVal & NTCS_FS_UPPER_CCB_DIRECTORY) == NTCS_FS_UPPER_CCB_DIRECTORY)
                             tooltipinfo += "CCB_DIRECTORY | ";
 
                         break;
 
-                    case 26:
+                    case 30:
                         if ((retVal & NTCS_FS_UPPER_CCB_POLICYDB_FILE) == NTCS_FS_UPPER_CCB_POLICYDB_FILE)
                             tooltipinfo += "CCB_POLICYDB_FILE | ";
 
                         break;
 
-                    case 27:
+                    case 31:
                         if ((retVal & NTCS_FS_UPPER_CCB_RUBYD_OPEN) == NTCS_FS_UPPER_CCB_RUBYD_OPEN)
                             tooltipinfo += "CCB_RUBYD_OPEN | ";
 
                         break;
 
-                    case 28:
+                    case 32:
                         if ((retVal & NTCS_FS_UPPER_CCB_TUMSVC_OPEN) == NTCS_FS_UPPER_CCB_TUMSVC_OPEN)
                             tooltipinfo += "CCB_TUMSVC_OPEN | ";
 
