@@ -111,3 +111,15 @@ cat > "$fasttool_xmldir/tafsState.xml" <<'XML'
   </LogData>
 </TAFSFsdStateInfo>
 XML
+
+# --- 006 LMClientService: what 009's licence cmdlets write for a licensed client site ---
+# HKLM\Software\Briririo\LicenseClient (LicenseServer, CustomerID, IntendedRole) and the site GUID beside the
+# licence key (HKLM\Software\Briririo\LicenseKey siteGUID). The licence server is this machine's 007 (loopback).
+csharp -e '
+var c = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Briririo\LicenseClient");
+c.SetValue("LicenseServer", "127.0.0.1");
+c.SetValue("CustomerID", "gfcstorage");
+if (c.GetValue("IntendedRole") == null) c.SetValue("IntendedRole", "core|edge");
+var k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Briririo\LicenseKey");
+if (k.GetValue("siteGUID") == null) k.SetValue("siteGUID", System.Guid.NewGuid().ToString());
+'

@@ -137,7 +137,7 @@ namespace LMClientService.LicenseValidators
         {
             ToggleLicenseIndicator(isShutDown);
             Program.log.Debug("Getting [GraceStartTime] value from the config file.");
-            if (!string.IsNullOrWhiteSpace(ConfigurationManager.AppSettings[_graceTimeKey]))
+            if (!string.IsNullOrWhiteSpace(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[_graceTimeKey]?.Value))
             {
                 Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 configuration.AppSettings.Settings.Remove(_graceTimeKey);
@@ -173,7 +173,7 @@ namespace LMClientService.LicenseValidators
             try
             {
                 Program.log.Information("Checking if the LMC is already running in grace mode.");
-                string graceTime = ConfigurationManager.AppSettings[_graceTimeKey];
+                string graceTime = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[_graceTimeKey]?.Value;
                 Program.log.Information("Getting the [GraceStartTime] from the config file.");
                 if (string.IsNullOrWhiteSpace(graceTime))
                 {
