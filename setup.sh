@@ -123,3 +123,33 @@ if (c.GetValue("IntendedRole") == null) c.SetValue("IntendedRole", "core|edge");
 var k = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"Software\Briririo\LicenseKey");
 if (k.GetValue("siteGUID") == null) k.SetValue("siteGUID", System.Guid.NewGuid().ToString());
 '
+
+# --- 007 LMServerService: what the licence server's installer would make ---
+# The policy file of the server (the prepopjobs.xml beside it is created by the server when missing).
+lms_installdir=$(csharp -e 'print(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Briririo").GetValue("InstallationDir"));')
+mkdir -p "$lms_installdir/policies/server"
+[ -f "$lms_installdir/policies/server/DataPolicy.xml" ] || \
+  cp "$(dirname "${BASH_SOURCE[0]}")/007_LMServerService/policies/server/DataPolicy.xml" "$lms_installdir/policies/server/DataPolicy.xml"
+# TLS certificate of https://+:443/lms/: Mono's HttpListener reads <ApplicationData>/.mono/httplistener/443.cer + 443.pvk;
+# Mono clients trust it through the system CA list synced into Mono's store.
+lms_certdir="${XDG_CONFIG_HOME:-$HOME/.config}/.mono/httplistener"
+mkdir -p "$lms_certdir"
+if [ ! -f "$lms_certdir/443.cer" ] || [ ! -f "$lms_certdir/443.pvk" ]; then
+  lms_tmp=$(mktemp -d)
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=127.0.0.1" \
+    -addext "subjectAltName=IP:127.0.0.1,DNS:127.0.0.1,DNS:localhost" \
+    -keyout "$lms_tmp/443.key" -out "$lms_tmp/443.pem" 2>/dev/null
+  openssl x509 -in "$lms_tmp/443.pem" -outform DER -out "$lms_certdir/443.cer"
+  openssl rsa -in "$lms_tmp/443.key" -outform PVK -pvk-none -out "$lms_certdir/443.pvk" 2>/dev/null
+  rm -rf "$lms_tmp"
+fi
+openssl x509 -inform DER -in "$lms_certdir/443.cer" -out /usr/local/share/ca-certificates/gfc-lms-443.crt
+update-ca-certificates >/dev/null 2>&1
+cert-sync --quiet /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1
+
+# --- 011 IxdaDor: what the edge's installer would make ---
+# Win32 "\\?\" paths (job paths in the cache mount, files sent by other edges) reach Mono (MONO_IOMAP=all) as "/?/...".
+[ -L '/?' ] || ln -s / '/?'
+# Folder of the edge's job file policies\client\prepopjobs.xml.
+ixd_installdir=$(csharp -e 'print(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Briririo").GetValue("InstallationDir"));')
+mkdir -p "$ixd_installdir/policies/client"

@@ -64,7 +64,7 @@ namespace LMServerService.LMSCacher
             if (writeToTable)
             {
                 StorageProviderHandler sph = new StorageProviderHandler("netapplicenseMaster");
-                sph.Replace<LicenseMasterEntity>(partitionKey, rowKey, (replacementData as LicenseMasterEntity));
+                sph.Replace<LicenseMasterEntity>(partitionKey, rowKey, (replacementData as LicenseMasterEntity), true);
             }
             _cacheWorker.Replace(partitionKey, rowKey, (replacementData as LicenseMasterEntity));
         }
@@ -357,7 +357,7 @@ namespace LMServerService.LMSCacher
             if (writeToTable)
             {
                 StorageProviderHandler sph = new StorageProviderHandler("siteMaster");
-                sph.Replace<SiteMasterEntity>(partitionKey, rowKey, (replacementData as SiteMasterEntity));
+                sph.Replace<SiteMasterEntity>(partitionKey, rowKey, (replacementData as SiteMasterEntity), true);
             }
             _cacheWorker.Replace(partitionKey, rowKey, (replacementData as SiteMasterEntity));
         }
@@ -652,7 +652,7 @@ namespace LMServerService.LMSCacher
             if (writeToTable)
             {
                 StorageProviderHandler sph = new StorageProviderHandler("connectioninfoMaster");
-                sph.Replace<ConnectionInfoEntity>(partitionKey, rowKey, (replacementData as ConnectionInfoEntity));
+                sph.Replace<ConnectionInfoEntity>(partitionKey, rowKey, (replacementData as ConnectionInfoEntity), true);
             }
             _cacheWorker.Replace(partitionKey, rowKey, (replacementData as ConnectionInfoEntity));
         }

@@ -156,7 +156,7 @@ namespace LMServerService.LMSWorkflow
                     LicenseContext licenseContext = new GaldaLorLicenseContext();
 
                     // Start the recursive, Chain of Responsibility based license aggregator process
-                    new CMLicenseAggregator().SetAggregator(new IPALicenseAggregator().SetAggregator(new ZuoraLicenseAggregator().SetAggregator(new CMCapacityLicenseAggregator().SetAggregator(new CVOLicenseAggregator().SetAggregator(new CVSLicenseAggregator()))))).Calculate(licenseContext);
+                    new CMLicenseAggregator().SetAggregator(new IPALicenseAggregator().SetAggregator(new GaldaLorLicenseAggregator.Zuora.ZuoraLicenseAggregator().SetAggregator(new CMCapacityLicenseAggregator().SetAggregator(new CVOLicenseAggregator().SetAggregator(new CVSLicenseAggregator()))))).Calculate(licenseContext);
 
                     // Update the license
                     license.EdgeCount = licenseContext.LicenseCount;

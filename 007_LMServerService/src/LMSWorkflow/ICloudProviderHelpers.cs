@@ -1,4 +1,3 @@
-using LraToServer.Helpers;
 
 using System.Collections.Generic;
 

@@ -18,6 +18,7 @@ namespace LMServerService.Models
     {
         noVal,
         contains,
+        isequalto,
         beginswith,
         endswith,
         doesnotcontain

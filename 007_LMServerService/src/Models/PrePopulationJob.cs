@@ -45,6 +45,10 @@ namespace LMServerService.Models
         public string Value { get; set; }
         public string ExecuteAt { get; set; }
 
+        public JobFrequency()
+        {
+        }
+
         public JobFrequency(string type, string value, string executeAt)
         {
             // Parsed as UInt16 although stored as uint, so values above 65535 throw

@@ -27,7 +27,7 @@ namespace LMServerService.PolicyConfig
         {
             try
             {
-                string policyFilePath = GetDefaultInstallDir() + @"\Policies\Server\" + policyXMLName;
+                string policyFilePath = GetDefaultInstallDir() + @"\policies\server\" + policyXMLName;
                 
                 if (File.Exists(policyFilePath))
                 {

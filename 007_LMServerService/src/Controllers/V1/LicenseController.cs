@@ -205,7 +205,7 @@ namespace LMServerService.Controllers.V1
                     return "licenseMaster";
                 case "azurecvo":
                 case "azureanf":
-                case "awzcvo":
+                case "awscvo":
                 case "awscvs":
                 case "gcpcvo":
                 case "gcpcvs":

@@ -74,7 +74,7 @@ namespace LMServerService.Controllers.V1
         /// </summary>
         /// <returns></returns>
         [Route("summary", Name = "GetPrePopJobSummary")]
-        public HttpResponseMessage GetPrePopJobSummary([FromUri]string lastupdated)
+        public HttpResponseMessage GetPrePopJobSummary([FromUri]string lastupdated = null)
         {
             string prePopJobXml;
             try

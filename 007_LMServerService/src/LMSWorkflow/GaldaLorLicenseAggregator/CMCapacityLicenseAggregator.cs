@@ -65,8 +65,8 @@ namespace LMServerService.LMSWorkflow.GaldaLorLicenseAggregator
             return rv;
         }
         /// <summary>
-        /// Only runs when a CMAccount record exists and it is the only connection record. Unlike
-        /// the other aggregators, it never calls the next aggregator.
+        /// Only runs when a CMAccount record exists and it is the only connection record. Like the
+        /// other aggregators, it then passes the context on to the next aggregator.
         /// </summary>
         public override void Calculate(LicenseContext licContext)
         {
@@ -147,6 +147,11 @@ namespace LMServerService.LMSWorkflow.GaldaLorLicenseAggregator
                     PrilaRiaLogger.Instance.log.Error(cmCapacityLicAggregatorException.InnerException, "[CMCapacityLicenseAggregator] Inner Exception");
                 }
                 licContext.SetLicenseSummary(GaldaLorLicenseSources.GALDALOR_CM_CAPACITY_LICENSES, "Error occured when fetching CM Capacity licenses. Refer to LMS logs for more details.");
+            }
+
+            if (_nextAggregator != null)
+            {
+                _nextAggregator.Calculate(licContext);
             }
         }
     }

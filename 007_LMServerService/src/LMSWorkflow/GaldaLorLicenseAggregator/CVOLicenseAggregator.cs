@@ -71,7 +71,7 @@ namespace LMServerService.LMSWorkflow.GaldaLorLicenseAggregator
                                 {
                                     PrilaRiaLogger.Instance.log.Information("[CVOLicenseAggregator] Evaluating resource [{0}] for license", ccvoProps.ResourceId);
 
-                                    if (ccvoProps.ResourceType == GaldaLorResourceSKU.PRODUCTION || ccvoProps.ResourceType == GaldaLorResourceSKU.ONTAP_CLOUD_PGO_HA)
+                                    if (ccvoProps.ResourceType == GaldaLorResourceSKU.ONTAP_CLOUD_PGO || ccvoProps.ResourceType == GaldaLorResourceSKU.ONTAP_CLOUD_PGO_HA)
                                     {
 
                                         PrilaRiaLogger.Instance.log.Information("[CVOLicenseAggregator] [{0}] resource type identified. Updating license count to [{1}]", ccvoProps.ResourceType.ToString(), 10);

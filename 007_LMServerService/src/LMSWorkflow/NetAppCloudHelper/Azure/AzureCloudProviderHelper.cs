@@ -1,6 +1,6 @@
 using LMServerService.Logger;
 
-namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
+namespace LMServerService.LMSWorkflow.GaldaLorCloudHelper.Azure
 {
     internal class AzureCloudProviderHelper : ICloudProviderHelper
     {
@@ -36,7 +36,7 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
             return resource;
         }
 
-        public System.Collections.Generic.IEnumerable<NetAppResourceProperties> GetResourcePropertiesList(string secureRescourceConnectionInfo)
+        public System.Collections.Generic.IEnumerable<GaldaLorResourceProperties> GetResourcePropertiesList(string secureRescourceConnectionInfo)
         {
             PrilaRiaLogger.Instance.log.Information("[Azure Provider] Request to get azure resource properties");
 
@@ -46,8 +46,8 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
             }
             this._resource = this.GetNetAppResource(secureRescourceConnectionInfo);
 
-            var resouceList = new System.Collections.Generic.List<NetAppResourceProperties>();
-            foreach (NetAppResourceProperties _prop in this._resource)
+            var resouceList = new System.Collections.Generic.List<GaldaLorResourceProperties>();
+            foreach (GaldaLorResourceProperties _prop in this._resource)
             {
                 resouceList.Add(_prop);
             }

@@ -8,9 +8,9 @@ using Newtonsoft.Json.Linq;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
+namespace LMServerService.LMSWorkflow.GaldaLorCloudHelper.Azure
 {
-    public abstract class NetAppResourcesBase : IEnumerable<NetAppResourceProperties>
+    public abstract class NetAppResourcesBase : IEnumerable<GaldaLorResourceProperties>
     {
         private string _secureResourceConnectionInfo;
 
@@ -35,11 +35,11 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
             }
         }
 
-        public abstract IEnumerator<NetAppResourceProperties> GetEnumerator();
+        public abstract IEnumerator<GaldaLorResourceProperties> GetEnumerator();
 
         private string GetConnectionInfoParam(string param)
         {
-            JObject _connInfo = JObject.Parse(LicenseManagerCryptoLib.NetAppLMSCryptoFunc.Decrypt(this._secureResourceConnectionInfo));
+            JObject _connInfo = JObject.Parse(LicenseManagerCryptoLib.GaldaLorLMSCryptoFunc.Decrypt(this._secureResourceConnectionInfo));
             return _connInfo[param].ToString();
         }
 
@@ -55,7 +55,7 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
         {
         }
 
-        private NetAppResourceSKU GetResourceType(string vmName, string vmSKU)
+        private GaldaLorResourceSKU GetResourceType(string vmName, string vmSKU)
         {
             try
             {
@@ -64,13 +64,13 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
                     switch (vmSKU.ToLower())
                     {
                         case "ontap_cloud_byol_ha":
-                            return NetAppResourceSKU.ONTAP_CLOUD_BYOL_HA;
+                            return GaldaLorResourceSKU.ONTAP_CLOUD_BYOL_HA;
                         case "ontap_cloud_pgo_ha":
-                            return NetAppResourceSKU.ONTAP_CLOUD_PGO_HA;
+                            return GaldaLorResourceSKU.ONTAP_CLOUD_PGO_HA;
                         case "ontap_cloud_byol":
-                            return NetAppResourceSKU.ONTAP_CLOUD_BYOL;
+                            return GaldaLorResourceSKU.ONTAP_CLOUD_BYOL;
                         case "ontap_cloud_pgo":
-                            return NetAppResourceSKU.ONTAP_CLOUD_PGO;
+                            return GaldaLorResourceSKU.ONTAP_CLOUD_PGO;
                         default:
                             break;
                     }
@@ -85,23 +85,23 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
                     PrilaRiaLogger.Instance.log.Error(ex.InnerException, "Inner Exception");
                 }
             }
-            return NetAppResourceSKU.OTHERS;
+            return GaldaLorResourceSKU.OTHERS;
         }
 
-        private NetAppResourceStatus GetResourceStatus(string vmName, string vmState)
+        private GaldaLorResourceStatus GetResourceStatus(string vmName, string vmState)
         {
             try
             {
                 if (vmState.ToLower() == "powerstate/running")
                 {
-                    return NetAppResourceStatus.RESOURCE_ACTIVE;
+                    return GaldaLorResourceStatus.RESOURCE_ACTIVE;
                 }
                 else
                 {
                     PrilaRiaLogger.Instance.log.Warning(
                         "[NetAppCVOResources] Encountered a resource [{0}] with state [{1}]", vmName, vmState
                         );
-                    return NetAppResourceStatus.RESOURCE_INACTIVE;
+                    return GaldaLorResourceStatus.RESOURCE_INACTIVE;
 
                 }
             }
@@ -109,16 +109,16 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
             {
                 PrilaRiaLogger.Instance.log.Error(ex,
                     "[NetAppCVOResources] Exception checking status of resource {0}", vmName);
-                return NetAppResourceStatus.RESOURCE_NOT_FOUND;
+                return GaldaLorResourceStatus.RESOURCE_NOT_FOUND;
             }
         }
 
-        private bool IsValidResource(NetAppResourceSKU type)
+        private bool IsValidResource(GaldaLorResourceSKU type)
         {
-            return type != NetAppResourceSKU.OTHERS && type != NetAppResourceSKU.ONTAP_CLOUD_ANF;
+            return type != GaldaLorResourceSKU.OTHERS && type != GaldaLorResourceSKU.ONTAP_CLOUD_ANF;
         }
 
-        public override IEnumerator<NetAppResourceProperties> GetEnumerator()
+        public override IEnumerator<GaldaLorResourceProperties> GetEnumerator()
         {
             var subscriptions = ResourceManager.Configure()
                     .Authenticate(AzureCredentials)
@@ -146,9 +146,9 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
                         PrilaRiaLogger.Instance.log.Debug("[NetAppResourcesBase] NetApp Resource Status: {rstatus}",
                             vstatus.ToString());
 
-                        if (vstatus == NetAppResourceStatus.RESOURCE_ACTIVE)
+                        if (vstatus == GaldaLorResourceStatus.RESOURCE_ACTIVE)
                         {
-                            var properties = new NetAppResourceProperties
+                            var properties = new GaldaLorResourceProperties
                             {
                                 ResourceId = vm.Id,
                                 ResourceStatus = vstatus,
@@ -170,7 +170,7 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
         {
         }
 
-        public override IEnumerator<NetAppResourceProperties> GetEnumerator()
+        public override IEnumerator<GaldaLorResourceProperties> GetEnumerator()
         {
             var subscriptions = ResourceManager.Configure()
                     .Authenticate(AzureCredentials)
@@ -218,11 +218,11 @@ namespace LMServerService.LMSWorkflow.NetAppCloudHelper.Azure
                             PrilaRiaLogger.Instance.log.Information("[NetAppANFResources] Total Capacity Pool Size : [{0}]",
                                 totalPoolSize);
 
-                            var properties = new NetAppResourceProperties
+                            var properties = new GaldaLorResourceProperties
                             {
                                 ResourceId = acc.Id,
-                                ResourceStatus = NetAppResourceStatus.RESOURCE_ACTIVE,
-                                ResourceType = NetAppResourceSKU.ONTAP_CLOUD_ANF,
+                                ResourceStatus = GaldaLorResourceStatus.RESOURCE_ACTIVE,
+                                ResourceType = GaldaLorResourceSKU.ONTAP_CLOUD_ANF,
                                 ResourceCapacity = totalPoolSize
                             };
 

@@ -1,0 +1,32 @@
+using System.Collections.Concurrent;
+
+namespace CommonModules
+{
+    /// <summary>
+    /// Holds the custom commands of the service by number; the service hands each custom command
+    /// it receives to Execute.
+    /// </summary>
+    public static class CommandCenter
+    {
+        private static readonly ConcurrentDictionary<int, ICustomCommand> _commands = new ConcurrentDictionary<int, ICustomCommand>();
+
+        public static void AddCommand(int command, ICustomCommand customCommand)
+        {
+            _commands[command] = customCommand;
+        }
+
+        /// <summary>
+        /// Runs the command registered under the number; returns false when there is none.
+        /// </summary>
+        public static bool Execute(int command)
+        {
+            ICustomCommand customCommand;
+            if (!_commands.TryGetValue(command, out customCommand))
+            {
+                return false;
+            }
+            customCommand.ExecuteCustomCommand();
+            return true;
+        }
+    }
+}
