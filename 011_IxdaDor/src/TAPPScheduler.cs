@@ -258,7 +258,7 @@ namespace IxdaDor
                 if (briririoInstallationFilePath == string.Empty)
                 {
                     // If the registry gives no installation directory, this default path is used.
-                    briririoInstallationFilePath = @"C:\Program Files\LormeVan";
+                    briririoInstallationFilePath = @"C:\Program Files\BriririoFAST";
                 }
                 briririoInstallationFilePath = briririoInstallationFilePath + @"\policies\client\";
                 string jobPolicyFilePath = Path.Combine(briririoInstallationFilePath, jobXMLName);
