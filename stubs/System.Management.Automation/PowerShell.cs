@@ -33,16 +33,77 @@ namespace System.Management.Automation
 
     public class PSObject
     {
+        private readonly PSMemberInfoCollection<PSPropertyInfo> properties = new PSMemberInfoCollection<PSPropertyInfo>();
+
+        /// <summary>A custom object (as ConvertFrom-Json makes): note properties only.</summary>
+        public PSObject()
+        {
+        }
+
         public PSObject(object obj)
         {
             BaseObject = obj;
+            // The base object's public properties and fields are the adapted properties.
+            foreach (var property in obj.GetType().GetProperties(Reflection.BindingFlags.Public | Reflection.BindingFlags.Instance))
+            {
+                if (property.GetIndexParameters().Length == 0)
+                {
+                    properties.Add(new PSNoteProperty(property.Name, property.GetValue(obj)));
+                }
+            }
+            foreach (var field in obj.GetType().GetFields(Reflection.BindingFlags.Public | Reflection.BindingFlags.Instance))
+            {
+                properties.Add(new PSNoteProperty(field.Name, field.GetValue(obj)));
+            }
         }
 
         public object BaseObject { get; }
 
+        public PSMemberInfoCollection<PSPropertyInfo> Properties
+        {
+            get { return properties; }
+        }
+
         public override string ToString()
         {
             return BaseObject?.ToString() ?? string.Empty;
+        }
+    }
+
+    public abstract class PSPropertyInfo
+    {
+        public string Name { get; protected set; }
+        public abstract object Value { get; set; }
+    }
+
+    public class PSNoteProperty : PSPropertyInfo
+    {
+        public PSNoteProperty(string name, object value)
+        {
+            Name = name;
+            Value = value;
+        }
+
+        public override object Value { get; set; }
+    }
+
+    public class PSMemberInfoCollection<T> : IEnumerable<T> where T : PSPropertyInfo
+    {
+        private readonly List<T> members = new List<T>();
+
+        public void Add(T member)
+        {
+            members.Add(member);
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            return members.GetEnumerator();
+        }
+
+        Collections.IEnumerator Collections.IEnumerable.GetEnumerator()
+        {
+            return members.GetEnumerator();
         }
     }
 }

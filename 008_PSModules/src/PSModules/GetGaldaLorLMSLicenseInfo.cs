@@ -5,21 +5,6 @@ using Briririo.Zalvimex.Prime.Models;
 using System.Threading.Tasks;
 using PSModules;
 
-namespace PSModules
-{
-    /// <summary>
-    /// Output shape for the license summary, copied field by field from the client's result.
-    /// </summary>
-    public class LMSLicenseInfoSummary
-    {
-        public string CustomerID { get; set; }
-        public string CustomerName { get; set; }
-        public string EdgeCount { get; set; }
-        public string LicenseExpiryDate { get; set; }
-    }
-}
-
-
 namespace JalveTo.LMSConfig
 {
     /// <summary>

@@ -21,7 +21,7 @@ namespace PSModules
 
         protected override void ProcessRecord()
         {
-            List<string> serverList = m_server.GetBackendServerList();
+            string[] serverList = m_server.GetBackendServerList();
 
             foreach (string server in serverList)
             {

@@ -74,17 +74,17 @@ namespace PSModules
                 switch (MatchType)
                 {
                     case "all":
-                        matchType = RuleMatchType.ALL;
+                        matchType = RuleMatchType.all;
                         break;
                     case "any":
-                        matchType = RuleMatchType.ANY;
+                        matchType = RuleMatchType.any;
                         break;
                     case "none":
-                        matchType = RuleMatchType.NONE;
+                        matchType = RuleMatchType.none;
                         break;
                     // Unreachable under ValidateSet. It defaults to ALL.
                     default:
-                        matchType = RuleMatchType.ALL;
+                        matchType = RuleMatchType.all;
                         break;
 
                 }

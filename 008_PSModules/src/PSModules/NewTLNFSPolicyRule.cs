@@ -71,21 +71,21 @@ namespace PSModules
                     throw new Exception(ErrorStrings.FAILED_TO_GET_POLICY_DETAILS);
                 }
 
-                // Only "path" passes ValidateSet, so both branches map to RuleType.path.
-                RuleType ruleType = RuleType.unknown;
+                // Only "path" passes ValidateSet, so both branches map to RuleType.filePath.
+                RuleType ruleType = RuleType.noVal;
                 switch (Type.ToLower())
                 {
                     case "path":
-                        ruleType = RuleType.path;
+                        ruleType = RuleType.filePath;
                         break;
                     default:
-                        ruleType = RuleType.path;
+                        ruleType = RuleType.filePath;
                         break;
                 }
 
                 // ValidateSet limits Condition to these five values, so one of the cases always
-                // matches and the condition never stays unknown.
-                RuleCondition ruleCondition = RuleCondition.unknown;
+                // matches and the condition never stays noVal.
+                RuleCondition ruleCondition = RuleCondition.noVal;
                 switch (Condition.ToLower())
                 {
                     case "contains":

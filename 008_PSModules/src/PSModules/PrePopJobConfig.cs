@@ -86,13 +86,13 @@ namespace PSModules
 			}
 
 			prePopJobLMS.LastModifiedTime = Utilities.ConvertModifiedTimeToString(job.Filters.LastModifiedTime);
-			// The server enum uses Included/Excluded while the display object uses
-			// "Include"/"Exclude". Any other value shows as an empty string.
-			if (job.Filters.ExtensionFlag == Briririo.Zalvimex.Prime.Models.ExtensionType.Included)
+			// The server enum's Include/Exclude show as "Include"/"Exclude". Any other value
+			// shows as an empty string.
+			if (job.Filters.ExtensionFlag == Briririo.Zalvimex.Prime.Models.ExtensionType.Include)
 			{
 				prePopJobLMS.ExtensionFlag = "Include";
 			}
-			else if (job.Filters.ExtensionFlag == Briririo.Zalvimex.Prime.Models.ExtensionType.Excluded)
+			else if (job.Filters.ExtensionFlag == Briririo.Zalvimex.Prime.Models.ExtensionType.Exclude)
 			{
 				prePopJobLMS.ExtensionFlag = "Exclude";
 			}
@@ -602,7 +602,7 @@ namespace PSModules
 					// below.
 					if(MetadataOnly)
 					{
-						if (ExtensionFlag != ExtensionType.Nothing || Extensions != null || LastModifiedTime != TimeSpan.Zero)
+						if (ExtensionFlag != ExtensionType.NoVal || Extensions != null || LastModifiedTime != TimeSpan.Zero)
 						{
 							throw new ArgumentException();
 						}
@@ -988,21 +988,21 @@ namespace PSModules
 						// TimeSpan leaves the field at its default.
 						filterLMS.LastModifiedTime = (ulong)filterStructure.LastModifiedTime.TotalMilliseconds;
 					}
-					if (filterStructure.ExtensionFlag == ExtensionType.Nothing)
+					if (filterStructure.ExtensionFlag == ExtensionType.NoVal)
 					{
-						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Nothing;
+						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.NoVal;
 					}
 					else if (filterStructure.ExtensionFlag == ExtensionType.Include)
 					{
-						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Included;
+						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Include;
 					}
 					else if (filterStructure.ExtensionFlag == ExtensionType.Exclude)
 					{
-						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Excluded;
+						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Exclude;
 					}
 					// Extensions are sent only with an include or exclude flag; with no flag they
 					// are cleared to an empty string.
-					if (filterStructure.ExtensionFlag == ExtensionType.Nothing)
+					if (filterStructure.ExtensionFlag == ExtensionType.NoVal)
 					{
 						filterLMS.Extensions = "";
 					}
@@ -1015,9 +1015,9 @@ namespace PSModules
 					// A new GUID id distinguishes these jobs from all-digit ids, which the
 					// frequency update cmdlet refuses to edit.
 					job.JobID = Guid.NewGuid().ToString();
-					// Cache names are upper-cased when saved. The display filter lowercases both
-					// sides before comparing, so the case does not matter there.
-					job.CacheName = EdgeServers.Select(s => s.ToUpper()).ToArray();
+					// Cache names are upper-cased when saved, except the "*All*" marker, which readers
+					// look for as written. The display filter lowercases both sides for host names.
+					job.CacheName = AllEdgeServers ? EdgeServers : EdgeServers.Select(s => s.ToUpper()).ToArray();
 					job.Filters = filterLMS;
 					// Converted to the compact server form read back by getJobDetailsLMS.
 					job.StartTime = dtStartDate.ToString("MMddyyyyHHmmss");
@@ -1233,18 +1233,18 @@ namespace PSModules
 				{
 					if (MetadataOnly)
 					{
-						if (ExtensionFlag  != ExtensionType.Nothing || Extensions != null || LastModifiedTime != TimeSpan.Zero)
+						if (ExtensionFlag  != ExtensionType.NoVal || Extensions != null || LastModifiedTime != TimeSpan.Zero)
 						{
 							throw new ArgumentException("If metadata only is true,the Extension flag,Extensions and Last Modified Time are not required.");
 						}
 					}
 					// With no extension flag, no extensions may be given. With an include or
 					// exclude flag, extensions are required.
-					if (ExtensionFlag == ExtensionType.Nothing && Extensions != null)
+					if (ExtensionFlag == ExtensionType.NoVal && Extensions != null)
 					{
 						throw new ArgumentException("Extension Flag NoVal does not require any extensions.");
 					}
-					if (ExtensionFlag != ExtensionType.Nothing && Extensions == null)
+					if (ExtensionFlag != ExtensionType.NoVal && Extensions == null)
 					{
 						throw new ArgumentException("Extension Flag Included/Excluded requires Extension values.");
 					}
@@ -1653,19 +1653,19 @@ namespace PSModules
 					{
 						filterLMS.LastModifiedTime = (ulong)Filter.LastModifiedTime.TotalMilliseconds;
 					}
-					if (Filter.ExtensionFlag == ExtensionType.Nothing)
+					if (Filter.ExtensionFlag == ExtensionType.NoVal)
 					{
-						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Nothing;
+						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.NoVal;
 					}
 					else if (Filter.ExtensionFlag == ExtensionType.Include)
 					{
-						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Included;
+						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Include;
 					}
 					else if (Filter.ExtensionFlag == ExtensionType.Exclude)
 					{
-						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Excluded;
+						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Exclude;
 					}
-					if (Filter.ExtensionFlag == ExtensionType.Nothing)
+					if (Filter.ExtensionFlag == ExtensionType.NoVal)
 					{
 						filterLMS.Extensions = "";
 					}

@@ -43,6 +43,17 @@ namespace PSModules
         public TimeSpan LastModifiedTime;
     }
 
+    /// <summary>
+    /// JobFrequency.JobType values, as the scheduler reads them.
+    /// </summary>
+    public static class JobType
+    {
+        public const uint OneTime = 0;
+        public const uint Day = 1;
+        public const uint Week = 2;
+        public const uint Month = 3;
+    }
+
     public class JobFrequencyLMS
     {
         public uint JobType;

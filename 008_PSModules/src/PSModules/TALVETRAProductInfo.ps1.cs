@@ -20,7 +20,7 @@ namespace PSModules
 
         public GetTALVETRAProductInfo()
         {
-            m_system = new Briririo.Zalvimex.Prime.System();
+            m_system = new PrimeSystem();
             m_license = new License();
         }
         protected override void ProcessRecord()

@@ -11,7 +11,7 @@ namespace PSModules
     /// Updates the name, match type or enabled flag, and separately reorders the policy. Either
     /// step alone counts as an update.
     /// </summary>
-    [Cmdlet(VerbsData.Update, "TLNFSPolicy")]
+    [Cmdlet(VerbsData.Update, "TLNFSPolicy", SupportsShouldProcess = true)]
     public class UpdateTLNFSPolicy : PSCmdlet
     {
 
@@ -123,13 +123,13 @@ namespace PSModules
                         switch (MatchType)
                         {
                             case "all":
-                                matchType = RuleMatchType.ALL;
+                                matchType = RuleMatchType.all;
                                 break;
                             case "any":
-                                matchType = RuleMatchType.ANY;
+                                matchType = RuleMatchType.any;
                                 break;
                             case "none":
-                                matchType = RuleMatchType.NONE;
+                                matchType = RuleMatchType.none;
                                 break;
                             default:
                                 /* User doesn't want to query for change in matchType. */
@@ -156,13 +156,8 @@ namespace PSModules
                         }
 
 
-                        // The flag is copied only when it differs. Otherwise newPolicy keeps its
-                        // constructed default and not the current value.
-                        if (currentPolicy._isRuleEnabled != Enabled)
-
-                        {
-                            newPolicy._isRuleEnabled = Enabled;
-                        }
+                        // The flag is taken from -Enabled, so leaving the switch out disables the rules.
+                        newPolicy._isRuleEnabled = Enabled;
 
                         //Updating the policy on policy server.
                         var taskUpdatePolicy = Task.Run(async () =>

@@ -11,7 +11,7 @@ namespace PSModules
     /// Cmdlet that merges the supplied fetch and flush schedule values with the policy's current
     /// ones and sends both back in one update.
     /// </summary>
-    [Cmdlet(VerbsData.Update, "TLNFSPolicyDataMovementParams")]
+    [Cmdlet(VerbsData.Update, "TLNFSPolicyDataMovementParams", SupportsShouldProcess = true)]
     public class UpdateTLNFSPolicyDataMovementParams : PSCmdlet
     {
         private IPolicyClientInterface m_policyClient;

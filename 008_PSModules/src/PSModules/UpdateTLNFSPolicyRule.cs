@@ -72,10 +72,10 @@ namespace PSModules
 
         protected override void ProcessRecord()
         {
-            // The unknown values mean "not supplied" and are later replaced by the rule's stored
+            // The noVal values mean "not supplied" and are later replaced by the rule's stored
             // type and condition.
-            RuleType ruleType = RuleType.unknown;
-            RuleCondition ruleCondition = RuleCondition.unknown;
+            RuleType ruleType = RuleType.noVal;
+            RuleCondition ruleCondition = RuleCondition.noVal;
 
             try
             {
@@ -92,16 +92,16 @@ namespace PSModules
                     throw new Exception("RuleID does not exist.");
                 }
 
-                // An omitted Type is null and leaves ruleType unknown, so the stored type is kept.
+                // An omitted Type is null and leaves ruleType noVal, so the stored type is kept.
                 if (Type != null)
                 {
                     switch (Type.ToLower())
                     {
                         case "path":
-                            ruleType = RuleType.path;
+                            ruleType = RuleType.filePath;
                             break;
                         default:
-                            ruleType = RuleType.path;
+                            ruleType = RuleType.filePath;
                             break;
                     }
                 }
@@ -130,7 +130,7 @@ namespace PSModules
 
                 Rule ruleParams = new Rule();
 
-                if (ruleType == RuleType.unknown)
+                if (ruleType == RuleType.noVal)
                 {
                     ruleParams._ruleType = ruleDetails._ruleType;
                 }
@@ -139,7 +139,7 @@ namespace PSModules
                     ruleParams._ruleType = ruleType;
                 }
 
-                if (ruleCondition == RuleCondition.unknown)
+                if (ruleCondition == RuleCondition.noVal)
                 {
                     ruleParams._ruleCondition = ruleDetails._ruleCondition;
                 }

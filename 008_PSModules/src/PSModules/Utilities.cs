@@ -140,7 +140,7 @@ namespace PSModules
         /// Builds text from structured JobFrequency fields rather than from the cron form. A
         /// JobType with no matching case returns an empty string.
         /// </summary>
-        public static string FrequencyToStringLMS(JobFrequency frequency)
+        public static string FrequencyToStringLMS(Briririo.Zalvimex.Prime.Models.JobFrequency frequency)
         {
             string frequencyString = "";
 
