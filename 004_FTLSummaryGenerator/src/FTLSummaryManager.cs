@@ -128,7 +128,7 @@ namespace FTLSummaryGenerator
         /// Splits a record into its Key=Value fields. "TafsMtPt:" in a path is the only ':' a value
         /// holds. A field without '=' throws.
         /// </summary>
-        internal static Dictionary<string, string> ParseRecord(string record)
+        private static Dictionary<string, string> ParseRecord(string record)
         {
             Dictionary<string, string> fields = new Dictionary<string, string>();
             foreach (string field in record.Replace("TafsMtPt:", "TafsMtPt").Split(':'))

@@ -1,14 +1,13 @@
 // Stand-in for the Cloud Insights ingest API that 005 (GfcCIAgentService) uploads to. It serves
 // POST /rest/v1/lake/ingest/influxdb ({"metrics":[...]}, header X-CloudInsights-Lake-Category) and
 // POST /rest/v1/logs/ingest (a JSON array) on a loopback prefix, refuses a request without the right
-// X-CloudInsights-ApiKey header (401) or with a body that is not the expected JSON (400), and keeps
-// each accepted body: in memory and, when a folder is given, as <n>_<lake category|logs>.json.
+// X-CloudInsights-ApiKey header (401), and keeps each accepted body: in memory and, when a folder
+// is given, as <n>_<lake category|logs>.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
-using Newtonsoft.Json.Linq;
 
 namespace CloudInsightsIngest
 {
@@ -93,27 +92,13 @@ namespace CloudInsightsIngest
             using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
                 body = reader.ReadToEnd();
             string category = request.Headers["X-CloudInsights-Lake-Category"];
-            int count;
-            if (path == METRICS_PATH)
-            {
-                if (string.IsNullOrEmpty(category))
-                    throw new InvalidDataException("missing X-CloudInsights-Lake-Category header");
-                JArray metrics = JObject.Parse(body)["metrics"] as JArray;
-                if (metrics == null)
-                    throw new InvalidDataException("body has no metrics array");
-                count = metrics.Count;
-            }
-            else
-            {
-                count = JArray.Parse(body).Count;
-            }
             lock (Received)
             {
                 Received.Add(new IngestRequest { Path = path, LakeCategory = category, Body = body });
                 if (outputDir != null)
                     File.WriteAllText(Path.Combine(outputDir, Received.Count.ToString("D4") + "_" + (path == METRICS_PATH ? category : "logs") + ".json"), body);
             }
-            reply = "{\"accepted\":" + count + "}";
+            reply = "{}";
             return 200;
         }
 

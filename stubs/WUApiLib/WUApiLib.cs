@@ -41,7 +41,6 @@ namespace WUApiLib
     public interface IUpdateHistoryEntryCollection : IEnumerable
     {
         IUpdateHistoryEntry this[int index] { get; }
-        int Count { get; }
     }
 
     public interface IUpdateSearcher
@@ -60,54 +59,29 @@ namespace WUApiLib
     {
         public IUpdateSearcher CreateUpdateSearcher()
         {
-            return new UpdateSearcher(UpdateHistory.Entries);
+            return new UpdateSearcher();
         }
     }
 
     /// <summary>The installed-update history of this machine: empty, as no Windows updates run here.</summary>
-    internal static class UpdateHistory
-    {
-        internal static readonly List<IUpdateHistoryEntry> Entries = new List<IUpdateHistoryEntry>();
-    }
-
     internal class UpdateSearcher : IUpdateSearcher
     {
-        private readonly List<IUpdateHistoryEntry> history;
-
-        internal UpdateSearcher(List<IUpdateHistoryEntry> history)
-        {
-            this.history = history;
-        }
-
         public int GetTotalHistoryCount()
         {
-            return history.Count;
+            return 0;
         }
 
-        /// <summary>Newest first, like the agent's history; the range is clipped to what exists.</summary>
         public IUpdateHistoryEntryCollection QueryHistory(int startIndex, int count)
         {
-            if (startIndex < 0 || count < 0)
-                throw new ArgumentOutOfRangeException(startIndex < 0 ? "startIndex" : "count");
-            List<IUpdateHistoryEntry> newestFirst = new List<IUpdateHistoryEntry>(history);
-            newestFirst.Sort((a, b) => b.Date.CompareTo(a.Date));
-            int available = Math.Max(0, newestFirst.Count - startIndex);
-            return new UpdateHistoryEntryCollection(newestFirst.GetRange(Math.Min(startIndex, newestFirst.Count), Math.Min(count, available)));
+            return new UpdateHistoryEntryCollection();
         }
     }
 
     internal class UpdateHistoryEntryCollection : IUpdateHistoryEntryCollection
     {
-        private readonly List<IUpdateHistoryEntry> entries;
-
-        internal UpdateHistoryEntryCollection(List<IUpdateHistoryEntry> entries)
-        {
-            this.entries = entries;
-        }
+        private readonly List<IUpdateHistoryEntry> entries = new List<IUpdateHistoryEntry>();
 
         public IUpdateHistoryEntry this[int index] { get { return entries[index]; } }
-
-        public int Count { get { return entries.Count; } }
 
         public IEnumerator GetEnumerator()
         {

@@ -67,12 +67,14 @@ namespace FTLSummaryGenerator.Tests
         }
 
         [Fact]
-        public void FileTargetWritesDelimitedRowsIntoSummaryFolder()
+        public void FileTargetChosenInConfigWritesDelimitedRowsIntoSummaryFolder()
         {
             AppendRecords(Record("docx", "Download", "edge1", "1000", "40"), Record("docx", "Download", "edge2", "2000", "60"),
                 Record("docx", "Download", "edge1", "3000", "80"));
 
-            new FTLSummaryManager(LogType.FILE).TriggerFileTransferSummary();
+            // The program's scheduled task, which reads SummaryGeneratorType (FILE in this project's App.config).
+            typeof(FTLSummaryManager).Assembly.GetType("FTLSummaryGenerator.Program")
+                .GetMethod("ExecuteTask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
 
             string summaryFile = Directory.GetFiles(Path.Combine(_logDir, "FileTransferSummary"), "FTLSummary_*.csv").Single();
             Assert.Equal(new[]
