@@ -80,7 +80,7 @@ namespace IxdaDor
                     prePopulationJob.Filters.UNCPath = JobDet.GetString("UNCPath");
                     prePopulationJob.Filters.Recursive = Convert.ToUInt32(JobDet.Get("Recursive"));
                     prePopulationJob.Filters.MetadataOnly = Convert.ToUInt32(JobDet.Get("MetadataOnly"));
-                    prePopulationJob.Filters.LastModifiedTime = Convert.ToUInt32(JobDet.Get("LastModifiedTime"));
+                    prePopulationJob.Filters.LastModifiedTime = Convert.ToUInt64(JobDet.Get("LastModifiedTime"));
                     prePopulationJob.Filters.Extensions = JobDet.GetString("Extensions");
                     // Values other than 0 and 1 all map to Exclude.
                     int extensionFlag = JobDet.GetInt("ExtensionFlag");
@@ -190,7 +190,8 @@ namespace IxdaDor
                     jobparameters.Add("Extensions", prePopulationJob.Filters.Extensions);
                     #endregion
                     //Job Creation                    
-                    IJobDetail job = JobBuilder.Create<NewPrePopulationJob>().WithIdentity(prePopulationJob.JobID, "group1").SetJobData(jobparameters).Build();
+                    // One job per valid path: the path goes into the group, the name stays the JobID.
+                    IJobDetail job = JobBuilder.Create<NewPrePopulationJob>().WithIdentity(prePopulationJob.JobID, "group1" + x).SetJobData(jobparameters).Build();
                     Program.log.Debug("[QuartzManager] Job with JobID : " + prePopulationJob.JobID + "created successfully in Quartz Manager.");
 
                     //Trigger Creation
@@ -206,7 +207,7 @@ namespace IxdaDor
                     if (prePopulationJob.Frequency.JobType != 0)
                     {
                         trigger = TriggerBuilder.Create()
-                            .WithIdentity(prePopulationJob.JobID, "IDG")
+                            .WithIdentity(prePopulationJob.JobID, "IDG" + x)
                             .WithSchedule(CronScheduleBuilder.CronSchedule(cronExpression).WithMisfireHandlingInstructionDoNothing())
                             .StartAt(convertedstartTime.ToUniversalTime())
                             .EndAt(convertedendTime.ToUniversalTime())
@@ -218,7 +219,7 @@ namespace IxdaDor
                     {
                         //Creating One time Job
                         trigger = TriggerBuilder.Create()
-                             .WithIdentity(prePopulationJob.JobID, "IDG")
+                             .WithIdentity(prePopulationJob.JobID, "IDG" + x)
                              .WithSchedule(CronScheduleBuilder.CronSchedule(cronExpression).WithMisfireHandlingInstructionDoNothing())
                              .StartNow()
                              .WithPriority(priorityCounter)
@@ -295,7 +296,7 @@ namespace IxdaDor
 
         /// <summary>
         /// JobKey without a group uses Quartz's default group, but jobs here are added under
-        /// "group1", so this key does not match them.
+        /// "group1" and their path, so this key does not match them.
         /// </summary>
         public void RemoveJobFromScheduler(PrePopulationJob prePopulationJob)
         {

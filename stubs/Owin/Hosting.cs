@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR;
-using Microsoft.Owin.Cors;
 using Owin;
 
 namespace Microsoft.Owin.Hosting
@@ -31,15 +30,12 @@ namespace Microsoft.Owin.Hosting
     {
         private readonly HttpListener listener = new HttpListener();
         private readonly HubServer hubServer;
-        private readonly CorsOptions cors;
 
         public SelfHost(string url, AppBuilder app)
         {
             object value;
             app.Properties.TryGetValue("signalr.Server", out value);
             hubServer = value as HubServer;
-            app.Properties.TryGetValue("cors.Options", out value);
-            cors = value as CorsOptions;
 
             listener.Prefixes.Add(url.EndsWith("/") ? url : url + "/");
             listener.Start();
@@ -67,19 +63,6 @@ namespace Microsoft.Owin.Hosting
         {
             try
             {
-                string origin = context.Request.Headers["Origin"];
-                if (cors != null && cors.AllowAnyOrigin && !string.IsNullOrEmpty(origin))
-                {
-                    context.Response.AddHeader("Access-Control-Allow-Origin", origin);
-                    context.Response.AddHeader("Access-Control-Allow-Credentials", "true");
-                    if (context.Request.HttpMethod == "OPTIONS")
-                    {
-                        context.Response.AddHeader("Access-Control-Allow-Methods", context.Request.Headers["Access-Control-Request-Method"] ?? "GET, POST");
-                        context.Response.AddHeader("Access-Control-Allow-Headers", context.Request.Headers["Access-Control-Request-Headers"] ?? "Content-Type");
-                        context.Response.Close();
-                        return;
-                    }
-                }
                 if (hubServer == null || !hubServer.Handle(context))
                 {
                     context.Response.StatusCode = 404;

@@ -21,9 +21,11 @@ namespace Owin
 
     public static class CorsExtensions
     {
+        /// <summary>
+        /// Accepted; the edges' .NET client sends no cross-origin requests.
+        /// </summary>
         public static IAppBuilder UseCors(this IAppBuilder app, CorsOptions options)
         {
-            app.Properties["cors.Options"] = options;
             return app;
         }
     }
@@ -44,12 +46,10 @@ namespace Owin
 namespace Microsoft.Owin.Cors
 {
     /// <summary>
-    /// Stand-in for Microsoft.Owin.Cors.CorsOptions: AllowAll lets every origin call the server.
+    /// Stand-in for Microsoft.Owin.Cors.CorsOptions: AllowAll, which UseCors accepts (origins are not checked).
     /// </summary>
     public class CorsOptions
     {
-        public static readonly CorsOptions AllowAll = new CorsOptions { AllowAnyOrigin = true };
-
-        public bool AllowAnyOrigin { get; set; }
+        public static readonly CorsOptions AllowAll = new CorsOptions();
     }
 }

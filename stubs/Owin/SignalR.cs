@@ -1,7 +1,7 @@
 // Stand-in for the ASP.NET SignalR 2 server (Microsoft.AspNet.SignalR), which NuGet does not serve here.
 // Hub with Context.Request.Environment, Clients.Others, OnConnected/OnDisconnected; HubServer speaks the part of the
 // SignalR 2 protocol the real Microsoft.AspNet.SignalR.Client uses with one transport (server-sent events):
-// negotiate, connect, start, send (hub invocation), abort, ping, plus keep-alives.
+// negotiate, connect, start, send (hub invocation), abort, plus keep-alives.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,14 +26,12 @@ namespace Microsoft.AspNet.SignalR
 
     public class HubCallerContext
     {
-        public HubCallerContext(IRequest request, string connectionId)
+        public HubCallerContext(IRequest request)
         {
             Request = request;
-            ConnectionId = connectionId;
         }
 
         public IRequest Request { get; }
-        public string ConnectionId { get; }
     }
 
     public class HubCallerConnectionContext
@@ -95,7 +93,6 @@ namespace Microsoft.AspNet.SignalR
             Environment = new Dictionary<string, object>
             {
                 { "server.RemoteIpAddress", request.RemoteEndPoint?.Address.ToString() },
-                { "server.RemotePort", request.RemoteEndPoint?.Port.ToString() },
             };
         }
 
@@ -177,9 +174,6 @@ namespace Microsoft.AspNet.SignalR
                     }
                     WriteJson(context.Response, new JObject { ["Response"] = "started" });
                     return true;
-                case "ping":
-                    WriteJson(context.Response, new JObject { ["Response"] = "pong" });
-                    return true;
                 case "send":
                     if (connection == null)
                     {
@@ -239,16 +233,7 @@ namespace Microsoft.AspNet.SignalR
                     throw new MissingMethodException(hubName, methodName);
                 }
                 object[] values = method.GetParameters().Select((p, i) => args[i].ToObject(p.ParameterType)).ToArray();
-                object result = RunOnHub(hubName, connection, request, h => method.Invoke(h, values));
-                if (result is Task task)
-                {
-                    task.Wait();
-                    result = task.GetType().IsGenericType ? task.GetType().GetProperty("Result").GetValue(task) : null;
-                }
-                if (method.ReturnType != typeof(void) && method.ReturnType != typeof(Task))
-                {
-                    reply["R"] = result == null ? JValue.CreateNull() : JToken.FromObject(result);
-                }
+                RunOnHub(hubName, connection, request, h => method.Invoke(h, values));
             }
             catch (Exception e)
             {
@@ -267,7 +252,7 @@ namespace Microsoft.AspNet.SignalR
             }
             using (var hub = (Hub)Activator.CreateInstance(hubType))
             {
-                hub.Context = new HubCallerContext(request, connection.Id);
+                hub.Context = new HubCallerContext(request);
                 hub.Clients = new HubCallerConnectionContext(this, hubType.Name, connection.Id);
                 object result = action(hub);
                 (result as Task)?.Wait();

@@ -15,17 +15,22 @@ namespace IxdaDor.Tests
     /// </summary>
     public class Edge
     {
+        // Win32 "\\?\" paths reach Mono (MONO_IOMAP=all) as "/?/..."; setup.sh links "/?" to "/".
+        // The registry keys below are deleted: when MONO_REGISTRY_PATH is unset, a temp store is used.
+        static Edge()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+            {
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ixdador-registry-" + Guid.NewGuid().ToString("N"))).FullName);
+            }
+        }
+
         public static readonly string LogDir = Path.Combine(Path.GetTempPath(), "ixdador-tests-" + Process.GetCurrentProcess().Id);
         public readonly string Root = Path.Combine(Path.GetTempPath(), "ixdador-" + Guid.NewGuid().ToString("N"));
         public string Share => Path.Combine(Root, "TafsMtPt:", "srv1", "share", "docs");
 
         public Edge(string isClient = "yes", string isMaster = null)
         {
-            // Win32 "\\?\" paths reach Mono (MONO_IOMAP=all) as "/?/..."; the setup script links "/?" to "/".
-            if (!Directory.Exists("/?"))
-            {
-                Process.Start("ln", "-sfn / /?").WaitForExit();
-            }
             Directory.CreateDirectory(Path.Combine(Root, "install", "policies", "client"));
             Directory.CreateDirectory(Path.Combine(Share, "sub"));
             Directory.CreateDirectory(LogDir);

@@ -7,6 +7,7 @@ using IxdaDor.Models;
 using LMServerService.Models;
 using Quartz;
 using Quartz.Impl;
+using Quartz.Impl.Matchers;
 using Xunit;
 
 namespace IxdaDor.Tests
@@ -16,7 +17,10 @@ namespace IxdaDor.Tests
         [Fact]
         public void AddJobToScheduler_TurnsEachFrequencyIntoItsCronString_AndSkipsJobsWithoutAPath()
         {
-            new Edge();
+            var edge = new Edge();
+            // A second server id with the same share: the job is scheduled once per path.
+            Edge.SetRegistry(@"Briririo\tum\Client\Serverdb\srv2", "", "");
+            Directory.CreateDirectory(edge.Share.Replace("srv1", "srv2"));
             var quartz = new QuartzManager();
             DateTime start = new DateTime(2031, 3, 15, 14, 30, 5);
             var cases = new[]
@@ -29,11 +33,15 @@ namespace IxdaDor.Tests
             IScheduler scheduler = new StdSchedulerFactory().GetScheduler().Result;
             foreach (var c in cases)
             {
-                var job = new PrePopulationJob(c.Id, new[] { "*All*" }, new PathFilters("share\\docs", "1", "0", "0", "0"), c.Frequency,
+                var job = new PrePopulationJob(c.Id, new[] { "*All*" }, new PathFilters("share\\docs", "1", "0", "0", "5000000000"), c.Frequency,
                     start.ToString("MMddyyyyHHmmss"), start.AddDays(60).ToString("MMddyyyyHHmmss"));
                 Assert.True(quartz.AddJobToScheduler(job));
-                Assert.Equal(c.Cron, ((ICronTrigger)scheduler.GetTrigger(new TriggerKey(c.Id, "IDG")).Result).CronExpressionString);
+                TriggerKey key = scheduler.GetTriggerKeys(GroupMatcher<TriggerKey>.AnyGroup()).Result.First(k => k.Name == c.Id);
+                Assert.Equal(c.Cron, ((ICronTrigger)scheduler.GetTrigger(key).Result).CronExpressionString);
             }
+            var scheduled = quartz.GetJobSchedulerList();
+            Assert.Equal(8, scheduled.Count);
+            Assert.Equal(5000000000UL, scheduled[0].Filters.LastModifiedTime);
             var missing = new PrePopulationJob("NOPATH", new[] { "*All*" }, new PathFilters("no\\such", "1", "0", "0", "0"), cases[1].Frequency,
                 start.ToString("MMddyyyyHHmmss"), start.AddDays(60).ToString("MMddyyyyHHmmss"));
             Assert.False(quartz.AddJobToScheduler(missing));

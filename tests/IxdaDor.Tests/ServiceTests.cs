@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR.Client;
@@ -11,7 +12,7 @@ using Xunit;
 namespace IxdaDor.Tests
 {
     /// <summary>
-    /// The service's own start (TappScheduler.Start, which IxdaDorService.OnStart calls) and what it sets going.
+    /// The service's own start (IxdaDorService.OnStart, which runs TappScheduler.Start) and what it sets going.
     /// </summary>
     public class ServiceTests
     {
@@ -25,25 +26,25 @@ namespace IxdaDor.Tests
             edge.WriteJobs(Edge.Job("DUE1", "*All*", "0", "", "", DateTime.Now.AddSeconds(20), "1", ".txt"),
                            Edge.Job("OLD1", "*All*", "0", "", "", DateTime.Now.AddDays(-2)));
 
-            // The licence server's DELETE route, on another port with the licence server's certificate.
-            string certDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
-            File.Copy(Path.Combine(certDir, "443.cer"), Path.Combine(certDir, "8443.cer"), true);
-            File.Copy(Path.Combine(certDir, "443.pvk"), Path.Combine(certDir, "8443.pvk"), true);
+            // A stand-in for the licence server on another port, which refuses; it serves with the certificate that
+            // setup.sh made for the licence server on 443 (Mono's HttpListener loads it once and keeps it).
             Edge.SetRegistry(@"Software\Briririo\LicenseClient", "LicenseServer", "127.0.0.1:8443");
             var requests = new BlockingCollection<string>();
             using (var lms = new HttpListener())
             {
                 lms.Prefixes.Add("https://127.0.0.1:8443/lms/");
+                typeof(HttpListener).GetMethod("LoadCertificateAndKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(lms, new object[] { IPAddress.Loopback, 443 });
                 lms.Start();
                 Task.Run(() =>
                 {
                     HttpListenerContext context = lms.GetContext();
                     requests.Add(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath);
+                    context.Response.StatusCode = 404;
                     context.Response.Close();
                 });
 
-                var scheduler = new TappScheduler();
-                Assert.True(scheduler.Start());
+                var service = new IxdaDorService();
+                typeof(IxdaDorService).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { new string[0] });
                 try
                 {
                     Assert.True(requests.TryTake(out string request, 15000));
@@ -52,9 +53,7 @@ namespace IxdaDor.Tests
                 }
                 finally
                 {
-                    scheduler.Stop();
-                    File.Delete(Path.Combine(certDir, "8443.cer"));
-                    File.Delete(Path.Combine(certDir, "8443.pvk"));
+                    typeof(IxdaDorService).GetMethod("OnStop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, null);
                 }
             }
         }
