@@ -42,7 +42,7 @@ namespace LMServerService
         /// <summary>
         /// Reads the identifier of this server, making and storing it on the first start.
         /// </summary>
-        public static string LoadLicenseManagerGUID()
+        private static void LoadLicenseManagerGUID()
         {
             using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             using (RegistryKey key = hklm.CreateSubKey(_briririoKey))
@@ -55,7 +55,6 @@ namespace LMServerService
                 }
                 LicenseManagerGUID = guid;
             }
-            return LicenseManagerGUID;
         }
 
         protected override void OnStart(string[] args)

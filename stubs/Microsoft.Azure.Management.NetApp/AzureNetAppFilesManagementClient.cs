@@ -23,8 +23,8 @@ namespace Microsoft.Azure.Management.NetApp
             Pools = new PoolsOperations(this);
         }
 
-        public ServiceClientCredentials Credentials { get; }
-        public string BaseUri { get; set; }
+        private ServiceClientCredentials Credentials { get; }
+        private string BaseUri { get; }
         public string SubscriptionId { get; set; }
         public AccountsOperations Accounts { get; }
         public PoolsOperations Pools { get; }

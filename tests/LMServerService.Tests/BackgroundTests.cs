@@ -1,13 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Linq;
-using LMServerService.AutoUpdater;
 using LMServerService.LMSCacher;
 using LMServerService.LMSWorkflow;
 using LMServerService.LMSWorkflow.GaldaLorLicenseAggregator;
 using LMServerService.Models;
-using NuGet;
 using Xunit;
 
 namespace LMServerService.Tests
@@ -76,44 +72,13 @@ namespace LMServerService.Tests
         }
 
         [Fact]
-        public void AutoUpdate_ReplacesInstalledFilesFromAFolderFeed_KeepingOldCopies_AndRestartsTheService()
+        public void AutoUpdate_FirstScheduledRun_ReplacesInstalledFilesFromTheFeed_KeepingOldCopies_AndRestartsTheService()
         {
-            string exeFolder = Path.GetDirectoryName(typeof(StartUp).Assembly.Location);
-            string target = Path.Combine(exeFolder, "lms-update-probe.txt");
-            File.WriteAllText(target, "installed");
-            string feed = _server.FeedDir;
-            string bin = Path.Combine(_server.Root, "fakebin");
-            Directory.CreateDirectory(bin);
-
-            string source = Path.Combine(_server.Root, "lms-update-probe.txt");
-            File.WriteAllText(source, "updated");
-            var builder = new PackageBuilder { Id = "LMServerService", Version = new SemanticVersion("99.0.0"), Description = "update" };
-            builder.Authors.Add("test");
-            builder.Files.Add(new PhysicalPackageFile { SourcePath = source, TargetPath = Path.Combine("lib", "net48", "lms-update-probe.txt") });
-            using (var stream = File.Create(Path.Combine(feed, "LMServerService.99.0.0.nupkg"))) builder.Save(stream);
-
-            // The Windows restart command of the service, played by a script that records its arguments.
-            string cmd = Path.Combine(bin, "cmd.exe");
-            File.WriteAllText(cmd, "#!/bin/sh\necho \"$@\" > \"" + Path.Combine(bin, "args.txt") + "\"\n");
-            Process.Start("chmod", "+x " + cmd).WaitForExit();
-            string path = Environment.GetEnvironmentVariable("PATH");
-            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
-            try
-            {
-                new NugetAutoUpdate().CheckForUpdateAndApply();
-
-                Assert.Equal("updated", File.ReadAllText(target));
-                Assert.Equal("installed", File.ReadAllText(target + ".old"));
-                ServerFixture.WaitFor(() => File.Exists(Path.Combine(bin, "args.txt")));
-                Assert.Contains("net stop LMSService", File.ReadAllText(Path.Combine(bin, "args.txt")));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-                File.Delete(Path.Combine(feed, "LMServerService.99.0.0.nupkg"));
-                File.Delete(target);
-                File.Delete(target + ".old");
-            }
+            // The scheduler started by OnStart first looks 60 s after the start; the fixture put the feed in place before it.
+            ServerFixture.WaitFor(() => File.Exists(_server.RestartArgs) && File.ReadAllText(_server.RestartArgs).Contains("net start"), 90);
+            Assert.Contains("net stop LMSService", File.ReadAllText(_server.RestartArgs));
+            Assert.Equal("updated", File.ReadAllText(_server.UpdateProbe));
+            Assert.Equal("installed", File.ReadAllText(_server.UpdateProbe + ".old"));
         }
     }
 }

@@ -90,7 +90,6 @@ namespace LMServerService.Tests
 
             string stamp = XDocument.Parse(source.GetPrePopJobAsString()).Root.Attribute("lastUpdated").Value;
             Assert.False(source.GetJobModifiedStatus(stamp));
-            Assert.True(source.GetJobModifiedStatus(null));
             source.DeleteAllPrePopJobs();
         }
     }

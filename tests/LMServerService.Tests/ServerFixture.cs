@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -35,6 +36,9 @@ namespace LMServerService.Tests
         public string PolicyFile => Path.Combine(InstallDir, "policies", "server", "DataPolicy.xml");
         public string InventoryDir => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OfflineInventory");
         public string FeedDir => Path.Combine(Root, "feed");
+        public string UpdateProbe => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lms-update-probe.txt");
+        public string RestartArgs => Path.Combine(Root, "fakebin", "args.txt");
+        private readonly string _path = Environment.GetEnvironmentVariable("PATH");
 
         public ServerFixture()
         {
@@ -49,6 +53,21 @@ namespace LMServerService.Tests
             var config = XDocument.Load(configFile);
             config.Descendants("add").Single(a => (string)a.Attribute("key") == "UpdateRepository").SetAttributeValue("value", FeedDir);
             config.Save(configFile);
+
+            // The update the auto-updater's first run finds: a newer package replacing a file beside
+            // the exe, and the Windows restart command played by a script that records its arguments.
+            File.WriteAllText(UpdateProbe, "installed");
+            string source = Path.Combine(Root, "lms-update-probe.txt");
+            File.WriteAllText(source, "updated");
+            var builder = new NuGet.PackageBuilder { Id = "LMServerService", Version = new NuGet.SemanticVersion("99.0.0"), Description = "update" };
+            builder.Authors.Add("test");
+            builder.Files.Add(new NuGet.PhysicalPackageFile { SourcePath = source, TargetPath = Path.Combine("lib", "net48", "lms-update-probe.txt") });
+            using (var stream = File.Create(Path.Combine(FeedDir, "LMServerService.99.0.0.nupkg"))) builder.Save(stream);
+            string bin = Path.GetDirectoryName(RestartArgs);
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "cmd.exe"), "#!/bin/sh\necho \"$@\" > \"" + RestartArgs + "\"\n");
+            Process.Start("chmod", "+x " + Path.Combine(bin, "cmd.exe")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + _path);
 
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Briririo"))
             {
@@ -87,9 +106,9 @@ namespace LMServerService.Tests
             }
         }
 
-        public static void WaitFor(Func<bool> condition)
+        public static void WaitFor(Func<bool> condition, int seconds = 10)
         {
-            for (int i = 0; i < 100 && !condition(); i++) Thread.Sleep(100);
+            for (int i = 0; i < seconds * 10 && !condition(); i++) Thread.Sleep(100);
             Assert.True(condition());
         }
 
@@ -97,6 +116,9 @@ namespace LMServerService.Tests
         {
             Unregister();
             Service.StopService();
+            Environment.SetEnvironmentVariable("PATH", _path);
+            File.Delete(UpdateProbe);
+            File.Delete(UpdateProbe + ".old");
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\Briririo"))
             {
                 for (int i = 0; i < RegistryValues.Length; i++)

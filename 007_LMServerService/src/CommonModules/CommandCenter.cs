@@ -16,17 +16,15 @@ namespace CommonModules
         }
 
         /// <summary>
-        /// Runs the command registered under the number; returns false when there is none.
+        /// Runs the command registered under the number; a number with none is ignored.
         /// </summary>
-        public static bool Execute(int command)
+        public static void Execute(int command)
         {
             ICustomCommand customCommand;
-            if (!_commands.TryGetValue(command, out customCommand))
+            if (_commands.TryGetValue(command, out customCommand))
             {
-                return false;
+                customCommand.ExecuteCustomCommand();
             }
-            customCommand.ExecuteCustomCommand();
-            return true;
         }
     }
 }

@@ -4,7 +4,7 @@ using Microsoft.Win32;
 namespace LMServerService.Helpers
 {
     /// <summary>
-    /// Writes the storage share of the license server into the registry, under the same NasDB key
+    /// Writes the storage account of the license server into the registry, under the same NasDB key
     /// the storage configuration route uses. Returns a text that holds "Failed" on failure.
     /// </summary>
     internal class ServerRegistryEntry
@@ -23,7 +23,6 @@ namespace LMServerService.Helpers
                     }
                     configKey.SetValue("UserName", account);
                     configKey.SetValue("Password", key);
-                    configKey.SetValue("Share", share);
                 }
                 return "Created registry entries for " + storageHost;
             }

@@ -32,7 +32,7 @@ namespace LMServerService.LMSWorkflow.GaldaLorLicenseAggregator
         }
 
         /// <summary>
-        /// Adds a fixed 10 licenses once in total, taken from the first PRODUCTION or
+        /// Adds a fixed 10 licenses once in total, taken from the first ONTAP_CLOUD_PGO or
         /// ONTAP_CLOUD_PGO_HA resource found across all connections; other resource types add
         /// nothing.
         /// </summary>
