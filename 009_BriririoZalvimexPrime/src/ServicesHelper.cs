@@ -96,8 +96,7 @@ namespace Briririo.Zalvimex.Prime.ServicesHelper
         private const string SERVICES_KEY = @"SYSTEM\CurrentControlSet\Services\";
 
         /// <summary>
-        /// Null arguments leave the setting as it is. Returns false when the service is not installed.
-        /// Failure actions are not changed here.
+        /// Sets the start type (the only setting the callers change). Returns false when the service is not installed.
         /// </summary>
         public static bool PrimeConfigureService(string sServiceName, string sUserName, string sUserPassword, string sUserDomain,
             string sPath, string sDisplayName, ServiceType stType, ServiceStartType sstStartType, string sDependencies,
@@ -110,20 +109,6 @@ namespace Briririo.Zalvimex.Prime.ServicesHelper
                     return false;
                 }
                 key.SetValue("Start", (int)sstStartType, RegistryValueKind.DWord);
-                if (stType != ServiceType.SERVICETYPE_NO_CHANGE)
-                    key.SetValue("Type", unchecked((int)stType), RegistryValueKind.DWord);
-                if (sPath != null)
-                    key.SetValue("ImagePath", sPath, RegistryValueKind.ExpandString);
-                if (sDisplayName != null)
-                    key.SetValue("DisplayName", sDisplayName);
-                if (sDependencies != null)
-                    key.SetValue("DependOnService", sDependencies.Split(new[] { '/', ';' }, StringSplitOptions.RemoveEmptyEntries), RegistryValueKind.MultiString);
-                if (sDescription != null)
-                    key.SetValue("Description", sDescription);
-            }
-            if (sUserName != null)
-            {
-                ConfigureServiceUser(sServiceName, sUserName, sUserPassword, sUserDomain, null, null, null, null);
             }
             return true;
         }

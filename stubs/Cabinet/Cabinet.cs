@@ -1,7 +1,7 @@
 // Stand-in for the managed wrapper of Windows' cabinet.dll (FCI/FDI), which cannot be had here.
 // Only the members 009's PrimeCabinet and the delegates of UDKWrapper.cs name. It writes and reads
-// real single-cabinet .cab files itself: one folder, stored (None) or MSZIP blocks, each MSZIP block
-// deflated on its own, no checksums, no spanning over several cabinets.
+// real single-cabinet .cab files itself and reads them back: one folder, stored (None) or MSZIP blocks, each
+// MSZIP block deflated on its own, no checksums, no reserve fields, no spanning over several cabinets.
 // The enum FciCompression and the delegate NotifyEventHandler live in 009 (which references this
 // project), so AddFile takes the compression as an Enum and the Notify events accept any handler
 // through NotifyEvent.
@@ -79,17 +79,7 @@ namespace Briririo.Zalvimex.Prime
         }
     }
 
-    public class FdiCabinetInfo
-    {
-        public int CabinetSize;
-        public short FolderCount;
-        public short FileCount;
-        public short SetId;
-        public short CabinetNumber;
-        public bool HasReserve;
-        public bool HasPrev;
-        public bool HasNext;
-    }
+    public class FdiCabinetInfo { }
 
     public class NextCabinetEventArgs : EventArgs { }
 
@@ -217,7 +207,6 @@ namespace Briririo.Zalvimex.Prime
     {
         internal const int BlockSize = 0x8000;
         internal const int TypeNone = 0, TypeMsZip = 1;
-        internal const int FlagPrev = 1, FlagNext = 2, FlagReserve = 4;
         internal static readonly byte[] Signature = Encoding.ASCII.GetBytes("MSCF");
     }
 
@@ -359,31 +348,9 @@ namespace Briririo.Zalvimex.Prime
 
         public bool IsCabinetFile(Stream stream, FdiCabinetInfo info)
         {
-            try
-            {
-                if (stream.CanSeek)
-                    stream.Seek(0, SeekOrigin.Begin);
-                BinaryReader r = new BinaryReader(stream);
-                byte[] signature = r.ReadBytes(4);
-                if (signature.Length != 4 || Encoding.ASCII.GetString(signature) != "MSCF")
-                    return false;
-                r.ReadInt32();
-                info.CabinetSize = r.ReadInt32();
-                r.ReadBytes(12);
-                info.FolderCount = r.ReadInt16();
-                info.FileCount = r.ReadInt16();
-                int flags = r.ReadUInt16();
-                info.SetId = r.ReadInt16();
-                info.CabinetNumber = r.ReadInt16();
-                info.HasPrev = (flags & CabFormat.FlagPrev) != 0;
-                info.HasNext = (flags & CabFormat.FlagNext) != 0;
-                info.HasReserve = (flags & CabFormat.FlagReserve) != 0;
-                return true;
-            }
-            catch (EndOfStreamException)
-            {
-                return false;
-            }
+            if (stream.CanSeek)
+                stream.Seek(0, SeekOrigin.Begin);
+            return Encoding.ASCII.GetString(new BinaryReader(stream).ReadBytes(4)) == "MSCF";
         }
 
         public bool ExtractFiles(string cabinetFile)
@@ -392,41 +359,22 @@ namespace Briririo.Zalvimex.Prime
             {
                 if (Encoding.ASCII.GetString(r.ReadBytes(4)) != "MSCF")
                     return false;
-                r.ReadBytes(12);
-                int coffFiles = r.ReadInt32();
-                r.ReadBytes(6);
-                int cFolders = r.ReadUInt16();
+                r.ReadBytes(24);
                 int cFiles = r.ReadUInt16();
-                int flags = r.ReadUInt16();
-                r.ReadBytes(4);
-                int folderReserve = 0, dataReserve = 0;
-                if ((flags & CabFormat.FlagReserve) != 0)
-                {
-                    int headerReserve = r.ReadUInt16();
-                    folderReserve = r.ReadByte();
-                    dataReserve = r.ReadByte();
-                    r.ReadBytes(headerReserve);
-                }
-                // Names of the previous and next cabinet and their disks are not followed.
-
-                r.BaseStream.Seek(coffFiles - cFolders * (8 + folderReserve), SeekOrigin.Begin);
-                int[] dataStart = new int[cFolders], dataCount = new int[cFolders], compression = new int[cFolders];
-                for (int i = 0; i < cFolders; i++)
-                {
-                    dataStart[i] = r.ReadInt32();
-                    dataCount[i] = r.ReadUInt16();
-                    compression[i] = r.ReadUInt16() & 0x000F;
-                    r.ReadBytes(folderReserve);
-                }
+                r.ReadBytes(6);
+                // One folder and no reserve fields, as CabCompressor writes them.
+                int dataStart = r.ReadInt32();
+                int dataCount = r.ReadUInt16();
+                int compression = r.ReadUInt16() & 0x000F;
 
                 List<FdiNotification> files = new List<FdiNotification>();
-                List<int> fileFolder = new List<int>(), fileOffset = new List<int>();
+                List<int> fileOffset = new List<int>();
                 for (int i = 0; i < cFiles; i++)
                 {
                     FdiNotification file = new FdiNotification();
                     file.FileSize = r.ReadInt32();
                     fileOffset.Add(r.ReadInt32());
-                    fileFolder.Add(r.ReadUInt16());
+                    r.ReadUInt16();
                     file.FileDate = r.ReadInt16();
                     file.FileTime = r.ReadInt16();
                     file.FileAttributes = r.ReadInt16();
@@ -436,9 +384,7 @@ namespace Briririo.Zalvimex.Prime
                     files.Add(file);
                 }
 
-                byte[][] folderData = new byte[cFolders][];
-                for (int i = 0; i < cFolders; i++)
-                    folderData[i] = ReadFolder(r, dataStart[i], dataCount[i], compression[i], dataReserve);
+                byte[] folderData = ReadFolder(r, dataStart, dataCount, compression);
 
                 for (int i = 0; i < files.Count; i++)
                 {
@@ -448,7 +394,7 @@ namespace Briririo.Zalvimex.Prime
                         return false;
                     if (handle == 0)
                         continue;
-                    CabIO.FileWrite(new IntPtr(handle), folderData[fileFolder[i]], fileOffset[i], files[i].FileSize);
+                    CabIO.FileWrite(new IntPtr(handle), folderData, fileOffset[i], files[i].FileSize);
                     files[i].FileHandle = new IntPtr(handle);
                     args.Result = 0;
                     if (NotifyCloseFile.Raise(this, args) != 1)
@@ -458,7 +404,7 @@ namespace Briririo.Zalvimex.Prime
             return true;
         }
 
-        private static byte[] ReadFolder(BinaryReader r, int start, int count, int compression, int dataReserve)
+        private static byte[] ReadFolder(BinaryReader r, int start, int count, int compression)
         {
             if (compression != CabFormat.TypeNone && compression != CabFormat.TypeMsZip)
                 throw new NotSupportedException("Only None and MsZip compression are supported.");
@@ -469,7 +415,6 @@ namespace Briririo.Zalvimex.Prime
                 r.ReadInt32();
                 int cbData = r.ReadUInt16();
                 int cbUncomp = r.ReadUInt16();
-                r.ReadBytes(dataReserve);
                 byte[] data = r.ReadBytes(cbData);
                 if (compression == CabFormat.TypeNone)
                 {

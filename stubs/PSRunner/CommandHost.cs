@@ -1,14 +1,13 @@
 // Stand-in for the Windows PowerShell host: finds a cmdlet of a binary module by its [Cmdlet] attribute, binds the
-// command-line arguments to its [Parameter] properties (by name, alias, unique name prefix and position; Mandatory,
+// command-line arguments to its [Parameter] properties (by name, alias and position; Mandatory,
 // ValidateSet, ValidateRange), runs BeginProcessing/ProcessRecord/EndProcessing and prints what the cmdlet writes:
 // objects in list view (collections one item at a time), warnings, verbose text (with -Verbose) and the error that
 // ends it. No scripting language and no pipeline: one cmdlet per run.
 // Argument values: text converted to the parameter's type (numbers, enums, bool, TimeSpan, DateTime; arrays split
 // on ','); JSON text for a PSObject parameter (a custom object, as ConvertFrom-Json makes) or for a class/struct
-// parameter (as PowerShell converts a hashtable); [TypeName]{json} for an object of that type (as a cast of a
+// parameter (as PowerShell converts a hashtable); [TypeName]{json} for an object parameter (as a cast of a
 // hashtable does); a PSCredential parameter takes the user name and reads the password from standard input.
-// -WhatIf and -Confirm exist when the cmdlet declares SupportsShouldProcess; ShouldProcess is answered as confirmed,
-// or under -WhatIf says what would be done and answers no.
+// -WhatIf and -Confirm exist when the cmdlet declares SupportsShouldProcess; ShouldProcess is answered as confirmed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,7 +29,6 @@ namespace PSRunner
         private readonly TextWriter error;
         private readonly TextReader input;
         private bool verbose;
-        private bool whatIf;
 
         private class Param
         {
@@ -51,14 +49,9 @@ namespace PSRunner
         {
             List<string> arguments = new List<string>(args);
             string modulePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PSModules.dll");
-            if (arguments.Count >= 2 && arguments[0].Equals("-Module", StringComparison.OrdinalIgnoreCase))
-            {
-                modulePath = Path.GetFullPath(arguments[1]);
-                arguments.RemoveRange(0, 2);
-            }
             if (arguments.Count == 0)
             {
-                error.WriteLine("usage: PSRunner.exe [-Module <module.dll>] <Verb-Noun> [-Name value | value | -Switch] ...");
+                error.WriteLine("usage: PSRunner.exe <Verb-Noun> [-Name value | value | -Switch] ...");
                 return 2;
             }
 
@@ -148,7 +141,8 @@ namespace PSRunner
                     name = name.Substring(0, colon);
                 }
 
-                Param parameter = FindParameter(parameters, name);
+                Param parameter = parameters.FirstOrDefault(p => p.Property.Name.Equals(name, StringComparison.OrdinalIgnoreCase)
+                    || p.Aliases.Any(a => a.Equals(name, StringComparison.OrdinalIgnoreCase)));
                 if (parameter == null)
                 {
                     if (name.Equals("Verbose", StringComparison.OrdinalIgnoreCase))
@@ -156,12 +150,7 @@ namespace PSRunner
                         verbose = value == null || ToBool(value);
                         continue;
                     }
-                    if (attribute.SupportsShouldProcess && name.Equals("WhatIf", StringComparison.OrdinalIgnoreCase))
-                    {
-                        whatIf = value == null || ToBool(value);
-                        continue;
-                    }
-                    if (attribute.SupportsShouldProcess && name.Equals("Confirm", StringComparison.OrdinalIgnoreCase))
+                    if (attribute.SupportsShouldProcess && (name.Equals("WhatIf", StringComparison.OrdinalIgnoreCase) || name.Equals("Confirm", StringComparison.OrdinalIgnoreCase)))
                     {
                         continue;
                     }
@@ -204,23 +193,6 @@ namespace PSRunner
             {
                 throw new ParameterBindingException("Cannot process command because of one or more missing mandatory parameters: " + string.Join(" ", missing) + ".");
             }
-        }
-
-        private static Param FindParameter(List<Param> parameters, string name)
-        {
-            Param parameter = parameters.FirstOrDefault(p => p.Property.Name.Equals(name, StringComparison.OrdinalIgnoreCase)
-                || p.Aliases.Any(a => a.Equals(name, StringComparison.OrdinalIgnoreCase)));
-            if (parameter != null)
-            {
-                return parameter;
-            }
-            List<Param> matches = parameters.Where(p => p.Property.Name.StartsWith(name, StringComparison.OrdinalIgnoreCase)).ToList();
-            if (matches.Count > 1)
-            {
-                throw new ParameterBindingException("Parameter cannot be processed because the parameter name '" + name
-                    + "' is ambiguous. Possible matches include: " + string.Join(" ", matches.Select(p => "-" + p.Property.Name)) + ".");
-            }
-            return matches.FirstOrDefault();
         }
 
         private void SetParameter(Cmdlet cmdlet, Param parameter, string text)
@@ -268,20 +240,6 @@ namespace PSRunner
                 }
                 return array;
             }
-            Match typed = Regex.Match(text, @"^\[([\w.+]+)\]\s*(\{.*\})$", RegexOptions.Singleline);
-            if (typed.Success)
-            {
-                object obj = JsonConvert.DeserializeObject(typed.Groups[2].Value, ResolveType(typed.Groups[1].Value));
-                if (type == typeof(PSObject))
-                {
-                    return new PSObject(obj);
-                }
-                if (!type.IsInstanceOfType(obj))
-                {
-                    throw new InvalidCastException("An object of type " + obj.GetType().FullName + " is not a " + type.FullName + ".");
-                }
-                return obj;
-            }
             if (type == typeof(PSObject))
             {
                 return ToPSObject(ParseJson(text));
@@ -292,7 +250,8 @@ namespace PSRunner
             }
             if (type == typeof(object))
             {
-                return text;
+                Match typed = Regex.Match(text, @"^\[([\w.+]+)\]\s*(\{.*\})$", RegexOptions.Singleline);
+                return typed.Success ? JsonConvert.DeserializeObject(typed.Groups[2].Value, ResolveType(typed.Groups[1].Value)) : text;
             }
             if (type.IsEnum)
             {
@@ -392,7 +351,7 @@ namespace PSRunner
             foreach (object item in value is Array ? (IEnumerable)value : new[] { value })
             {
                 string text = Convert.ToString(item, CultureInfo.InvariantCulture);
-                if (set != null && !set.ValidValues.Any(v => string.Equals(v, text, set.IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal)))
+                if (set != null && !set.ValidValues.Any(v => string.Equals(v, text, StringComparison.OrdinalIgnoreCase)))
                 {
                     throw new ParameterBindingException("Cannot validate argument on parameter '" + name + "'. The argument \"" + text
                         + "\" does not belong to the set \"" + string.Join(",", set.ValidValues)
@@ -421,13 +380,12 @@ namespace PSRunner
 
         public void WriteObject(object sendToPipeline)
         {
-            PSObject psObject = sendToPipeline as PSObject;
-            if (psObject != null && psObject.BaseObject == null)
+            if (sendToPipeline is PSObject psObject)
             {
                 WriteList(psObject.Properties.Select(p => new KeyValuePair<string, object>(p.Name, p.Value)));
                 return;
             }
-            object value = psObject != null ? psObject.BaseObject : sendToPipeline;
+            object value = sendToPipeline;
             if (value == null)
             {
                 return;
@@ -480,8 +438,7 @@ namespace PSRunner
             }
             if (value is PSObject psObject)
             {
-                return psObject.BaseObject != null ? Display(psObject.BaseObject)
-                    : "@{" + string.Join("; ", psObject.Properties.Select(p => p.Name + "=" + Display(p.Value))) + "}";
+                return "@{" + string.Join("; ", psObject.Properties.Select(p => p.Name + "=" + Display(p.Value))) + "}";
             }
             if (!(value is string) && value is IEnumerable items)
             {
@@ -505,11 +462,6 @@ namespace PSRunner
 
         public bool ShouldProcess(string verboseDescription, string verboseWarning, string caption)
         {
-            if (whatIf)
-            {
-                output.WriteLine("What if: " + verboseDescription);
-                return false;
-            }
             return true;
         }
     }

@@ -93,7 +93,6 @@ namespace System.Management.Automation
     {
         public ValidateSetAttribute(params string[] validValues) { ValidValues = validValues; }
         public string[] ValidValues { get; }
-        public bool IgnoreCase { get; set; } = true;
     }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
@@ -124,8 +123,6 @@ namespace System.Management.Automation
 
         public static implicit operator bool(SwitchParameter switchParameter) { return switchParameter.IsPresent; }
         public static implicit operator SwitchParameter(bool value) { return new SwitchParameter(value); }
-
-        public override string ToString() { return IsPresent.ToString(); }
     }
 
     public sealed class PSCredential
@@ -162,5 +159,5 @@ namespace System.Management.Automation.Runspaces
 namespace Microsoft.PowerShell
 {
     /// <summary>Named so the module's using directive resolves.</summary>
-    public enum ExecutionPolicy { Unrestricted, RemoteSigned, AllSigned, Restricted, Bypass, Undefined }
+    public enum ExecutionPolicy { }
 }

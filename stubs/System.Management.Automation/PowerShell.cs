@@ -8,8 +8,6 @@ namespace System.Management.Automation
 {
     public sealed class PowerShell : IDisposable
     {
-        private readonly List<string> scripts = new List<string>();
-
         private PowerShell() { }
 
         public static PowerShell Create()
@@ -19,7 +17,6 @@ namespace System.Management.Automation
 
         public PowerShell AddScript(string script)
         {
-            scripts.Add(script);
             return this;
         }
 
@@ -40,33 +37,11 @@ namespace System.Management.Automation
         {
         }
 
-        public PSObject(object obj)
-        {
-            BaseObject = obj;
-            // The base object's public properties and fields are the adapted properties.
-            foreach (var property in obj.GetType().GetProperties(Reflection.BindingFlags.Public | Reflection.BindingFlags.Instance))
-            {
-                if (property.GetIndexParameters().Length == 0)
-                {
-                    properties.Add(new PSNoteProperty(property.Name, property.GetValue(obj)));
-                }
-            }
-            foreach (var field in obj.GetType().GetFields(Reflection.BindingFlags.Public | Reflection.BindingFlags.Instance))
-            {
-                properties.Add(new PSNoteProperty(field.Name, field.GetValue(obj)));
-            }
-        }
-
         public object BaseObject { get; }
 
         public PSMemberInfoCollection<PSPropertyInfo> Properties
         {
             get { return properties; }
-        }
-
-        public override string ToString()
-        {
-            return BaseObject?.ToString() ?? string.Empty;
         }
     }
 

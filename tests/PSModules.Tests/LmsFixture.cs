@@ -30,6 +30,12 @@ namespace PSModules.Tests
         private readonly ServiceBase _service;
         private readonly Type _serviceType = Assembly.Load("LMServerService").GetType("LMServerService.LicenseMgrService", true);
 
+        static LmsFixture()
+        {
+            if (Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName);
+        }
+
         public LmsFixture()
         {
             string install = Path.Combine(Root, "install");

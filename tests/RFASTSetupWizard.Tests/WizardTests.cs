@@ -10,6 +10,12 @@ namespace RFASTSetupWizard.Tests
     // cannot compile it here.
     public class WizardTests
     {
+        static WizardTests()
+        {
+            if (System.Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH") == null)
+                System.Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"))).FullName);
+        }
+
         [Fact]
         public void NavigationWrapsForwardAndStopsAtTheFirstPageGoingBack()
         {
