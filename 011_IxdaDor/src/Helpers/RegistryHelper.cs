@@ -16,13 +16,11 @@ namespace RegistryManager
 
         public string GetRegistryValue(RegistryKey baseKey, string subKey, string value)
         {
-            RegistryKey key = baseKey.OpenSubKey(subKey);
-            if (key == null)
+            using (RegistryKey key = baseKey.OpenSubKey(subKey))
             {
-                return string.Empty;
+                string regValue = (string)key?.GetValue(value);
+                return string.IsNullOrWhiteSpace(regValue) ? string.Empty : regValue;
             }
-            string regValue = (string)key.GetValue(value);
-            return string.IsNullOrWhiteSpace(regValue) ? string.Empty : regValue;
         }
 
         public string GetMasterIPAddress()
