@@ -26,10 +26,9 @@ namespace GfcCIAgentService
             try
             {
                 int lastEventLogIndex = Globals.LastEventLogIndex;
-                // The filter is inclusive, so the entry at the saved index is read again on the
-                // next pass. The query is deferred: every Count, Max and injector call walks the
-                // log entries again.
-                IEnumerable<EventLogEntry> queryable = new EventLog { Log = "Briririo" }.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((x => x.Index >= lastEventLogIndex));
+                // Only entries after the saved index are read. The query is deferred: every Count,
+                // Max and injector call walks the log entries again.
+                IEnumerable<EventLogEntry> queryable = new EventLog { Log = "Briririo" }.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((x => x.Index > lastEventLogIndex));
                 if (queryable.Count<EventLogEntry>() > 0)
                 {
                     // Role matching is a case-insensitive substring test. Edge adds pre-population

@@ -24,14 +24,14 @@ namespace GfcCIAgentService
         public IList<InfluxDataFormat> Collect()
         {
             // The saved index is this collector's own, so EventLogDataCollector moving its index
-            // forward does not hide entries from it. It starts where it last stopped, including that entry.
+            // forward does not hide entries from it. It starts after the last entry it read.
             int LastEventLogIndex = Globals.LastFileTransferLogIndex;
             EventLog eventLog = new EventLog() { Log = "Briririo" };
             try
             {
                 // This query is deferred, so each Count, Max and helper call enumerates the log
                 // again.
-                IEnumerable<EventLogEntry> eventLogEntries = eventLog.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((Func<EventLogEntry, bool>)(x => x.Index >= LastEventLogIndex));
+                IEnumerable<EventLogEntry> eventLogEntries = eventLog.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((Func<EventLogEntry, bool>)(x => x.Index > LastEventLogIndex));
 
                 if (eventLogEntries.Count() > 0)
                 {

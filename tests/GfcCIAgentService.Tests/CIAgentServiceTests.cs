@@ -104,11 +104,12 @@ namespace GfcCIAgentService.Tests
         {
             SetRole("core");
             string share = "s" + Guid.NewGuid().ToString("N");
-            EventLog.WriteEntry("tum", "Result=SUCCESS:ErrorCode=0:Peer=10.0.0.12:TransferType=Download:ModeType=OnDemand:FileLocation=Backend:Backend=fs1:Share=" + share +
-                ":Filename=\\\\?\\TafsMtPt:\\fs1\\" + share + "\\plan.docx:FileType=docx:FileSize=6000000000:BytesTransferred=2048:TransferEfficiencyPerc=75.5:SID=S-1-5-18\n", EventLogEntryType.Information, 280);
-            EventLog.WriteEntry("tum", "Result=FAILED:Share=" + share + ":broken field", EventLogEntryType.Information, 280);
+            string record = "Result=SUCCESS:ErrorCode=0:Peer=10.0.0.12:TransferType=Download:ModeType=OnDemand:FileLocation=Backend:Backend=fs1:Share=" + share +
+                ":Filename=\\\\?\\TafsMtPt:\\fs1\\" + share + "\\plan.docx:FileType=docx:FileSize=6000000000:BytesTransferred=2048:TransferEfficiencyPerc=75.5:SID=S-1-5-18\n";
             EventLog.WriteEntry("FileTransferParser", "EntryTime:2024-01-01 12:00:00 | FileType:docx | Direction:Download | Backend:fs1 | Share:" + share +
                 " | Edge:10.0.0.12 | Count:2 | MinSize:1000 | MaxSize:5000000000 | AvgSize:2000 | AvgTransEff:60", EventLogEntryType.Information, 2);
+            EventLog.WriteEntry("tum", "Result=FAILED:Share=" + share + ":broken field", EventLogEntryType.Information, 280);
+            EventLog.WriteEntry("tum", record, EventLogEntryType.Information, 280);
 
             agent.Service.RunCycle();
 
@@ -122,6 +123,14 @@ namespace GfcCIAgentService.Tests
             Assert.Equal("10.0.0.12", (string)summary["tags"]["Edge"]);
             // Both collectors read the same log; each keeps its own index, so neither loses entries.
             Assert.Single(Logs(), l => ((string)l["message"]).Contains("Share=" + share + ":Filename"));
+
+            // The next cycle sends only the entry written after this one, once as a log and once as a record.
+            lock (agent.Ingest.Received)
+                agent.Ingest.Received.Clear();
+            EventLog.WriteEntry("tum", record.Replace("plan.docx", "next.docx"), EventLogEntryType.Information, 280);
+            agent.Service.RunCycle();
+            Assert.EndsWith("next.docx", (string)Metrics("globalfilecache_core").Single(m => (string)m["name"] == "FileTransferDetails")["tags"]["FileName"]);
+            Assert.Single(Logs(), l => ((string)l["message"]).Contains("Share=" + share));
         }
 
         [Fact]

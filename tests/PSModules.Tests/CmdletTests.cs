@@ -116,6 +116,7 @@ namespace PSModules.Tests
 
             RunResult jobs = Run("Get-TALVETRACorePrePopulationJobs");
             Ok(jobs, "Every Monday at 09 : 30");
+            Assert.Matches(@"CacheName\s+: \{All\}", jobs.Out);
             Assert.Contains("Every 3 days at 22 : 00", jobs.Out);
             Ok(Run("Remove-TALVETRACorePrePopulationJob", "2"), "Pre-population job deleted successfully.");
             Assert.DoesNotContain("EDGE1", Run("Get-TALVETRACorePrePopulationJobs").Out);

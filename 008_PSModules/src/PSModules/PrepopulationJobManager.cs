@@ -47,7 +47,7 @@ namespace PSModules
 
                             // A cache of "*" means every cache and is reported as "All"; any other
                             // value is a comma-separated list of cache names.
-                            string[] strCacheNames = new string[node.cache.Split(',').Count() + 1];
+                            string[] strCacheNames = new string[node.cache.Split(',').Count()];
                             if (node.cache.Equals("*"))
                                 strCacheNames[0] = "All";
                             else
