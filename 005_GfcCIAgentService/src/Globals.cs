@@ -1,3 +1,7 @@
+// 007's CIAPILogger (GfcCIAPI.log, unused by 007) is this service's PrilaRiaLogger; its
+// Program.EventLogger is this service's Program.
+global using PrilaRiaLogger = LMServerService.Logger.CIAPILogger;
+global using GfcCIAgentService;
 using System;
 using System.Net;
 using EventLoggerLib;
