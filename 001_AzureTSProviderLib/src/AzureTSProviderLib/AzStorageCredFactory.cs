@@ -30,9 +30,9 @@ namespace AzureTSProviderLib
         private string _urlPlaceHolder = "https://{0}.table.core.windows.net";
         private string _funcAppName = "samplefunctions";
         private string _httpTriggerFunc = "SASHttpTrigger";
-        private string _funcAppCode = "YOUR_FUNCTION_KEY";
+        private string _funcAppCode = Environment.GetEnvironmentVariable("GFC_FUNC_APP_CODE");
 
-        public string TestTableConnectionString { get; private set; } = "DefaultEndpointsProtocol=https;AccountName=sampleaccounttest;AccountKey=YOUR_ACCOUNT_KEY;EndpointSuffix=core.windows.net";
+        public string TestTableConnectionString { get; private set; } = Environment.GetEnvironmentVariable("GFC_TEST_TABLE_CONNECTION_STRING");
 
         private string _testTableEnvVarKey = "GFC_LICENSE_INV";
         private string _testTableEnvVarValue = "USE_TEST_TABLES";
