@@ -695,14 +695,14 @@ namespace FastTool
                     }
                 // Index 1 is the Disconnected Operation tab, following the order the tabs are
                 // added. Resetting DataSource to null first forces a fresh bind. The file list is
-                // emptied until a fileset is chosen.
+                // emptied before the bind, which selects the first fileset and fills its files.
                 case 1:
                     {
                         System.Collections.ArrayList tmpfilesetname;
                         tmpfilesetname = disconnect.listfilesets();
+                        lstBxDiscFiles.DataSource = null;
                         lstBxFilesetName.DataSource = null;
                         lstBxFilesetName.DataSource = tmpfilesetname;
-                        lstBxDiscFiles.DataSource = null;
                         break;
                     }
                 case 2:
@@ -769,6 +769,8 @@ namespace FastTool
             catch (Exception dfda)
             {
                 Console.WriteLine(dfda.ToString());
+                MessageBox.Show(dfda.Message, "Exception", MessageBoxButtons.OKCancel);
+                return false;
             }
             return true;
         }
@@ -884,6 +886,7 @@ namespace FastTool
                     // registry value name by scanning the table. Every value name whose text
                     // equals the line is deleted, so two names that decode to the same path both
                     // go.
+                    System.Collections.ArrayList failedItems = new System.Collections.ArrayList();
                     for (int i = 0; i < lstBxDirtyFileList.SelectedItems.Count; i++)
                     {
                         string itemSelected = lstBxDirtyFileList.SelectedItems[i].ToString();
@@ -893,10 +896,22 @@ namespace FastTool
                         {
                             if (enumerateregvalues.Value.Equals(itemSelected))
                             {
-                                DeleteDirtyFileEntry(enumerateregvalues.Key.ToString());
+                                if (!DeleteDirtyFileEntry(enumerateregvalues.Key.ToString()))
+                                {
+                                    failedItems.Add(lstBxDirtyFileList.SelectedItems[i]);
+                                }
                             }
                         }
                     }//End for loop
+                    // Items whose registry value could not be deleted stay in the list.
+                    foreach (object failedItem in failedItems)
+                    {
+                        int failedIndex = lstBxDirtyFileList.Items.IndexOf(failedItem);
+                        if (failedIndex >= 0)
+                        {
+                            lstBxDirtyFileList.SetSelected(failedIndex, false);
+                        }
+                    }
                     // Removing an item from Items also drops it from SelectedItems, so k stays 0
                     // and the loop ends once the selection is empty. Removal waits until every
                     // registry value is deleted, because shrinking SelectedItems inside the loop

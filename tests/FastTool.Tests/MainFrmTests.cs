@@ -145,6 +145,8 @@ public class MainFrmTests : IDisposable
         Get<TabControl>("tabCtrlTAFS").SelectedIndex = 1;
         var sets = Get<ListBox>("lstBxFilesetName");
         Assert.Equal(new[] { "fsa", "fsb" }, Texts(sets).OrderBy(s => s));
+        // The bind selects the first fileset, and its files show at once.
+        Assert.Equal((string)sets.SelectedItem == "fsa" ? 2 : 1, Texts(Get<ListBox>("lstBxDiscFiles")).Length);
 
         sets.SelectedIndex = sets.Items.IndexOf("fsb");
         sets.SelectedIndex = sets.Items.IndexOf("fsa");
