@@ -42,23 +42,18 @@ namespace FTLSummaryGenerator
             {
                 using (RegistryKey registryBaseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                 {
-                    // When this key is missing, _logFilePath stays empty, yet the logger is still
-                    // marked initialized, so each later write throws and is reported to the event
-                    // log.
+                    // When this key is missing, the default log directory below is used.
                     RegistryKey registryBriririoKey = registryBaseKey.OpenSubKey(@"Software\Briririo");
-                    if (registryBriririoKey != null)
-                    {
 
-                        _baseLogPath = (string)registryBriririoKey.GetValue("DebugLogDir");
-                        if (string.IsNullOrWhiteSpace(_baseLogPath))
-                        {
-                            _baseLogPath = @"C:\Program Files\LormeVan\FASTDebugLogs";
-                        }
-                        //Create file path.
-                        _logFilePath = string.Format(@"{0}\{1}\{2}", _baseLogPath, _LogDirectory, _LogName);
-                        //create directory
-                        Directory.CreateDirectory(_baseLogPath + @"\" + _LogDirectory);
+                    _baseLogPath = registryBriririoKey != null ? (string)registryBriririoKey.GetValue("DebugLogDir") : null;
+                    if (string.IsNullOrWhiteSpace(_baseLogPath))
+                    {
+                        _baseLogPath = @"C:\Program Files\LormeVan\FASTDebugLogs";
                     }
+                    //Create file path.
+                    _logFilePath = string.Format(@"{0}\{1}\{2}", _baseLogPath, _LogDirectory, _LogName);
+                    //create directory
+                    Directory.CreateDirectory(_baseLogPath + @"\" + _LogDirectory);
                 }
 
                 // Set before the first WriteLog, because WriteLog returns early while this is
