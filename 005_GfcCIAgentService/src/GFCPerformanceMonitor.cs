@@ -5,6 +5,7 @@ using System.ServiceProcess;
 using System.Management;
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using GfcCIAgentService;
 
 namespace GfcCIAgentService
@@ -232,9 +233,21 @@ namespace GfcCIAgentService
         }
 
 
+        private static IPHostEntry GetHostEntryOrAddress(IPAddress address)
+        {
+            try
+            {
+                return Dns.GetHostEntry(address);
+            }
+            catch (SocketException)
+            {
+                return new IPHostEntry { HostName = address.ToString() };
+            }
+        }
+
         /// <summary>
         /// Outgoing established connections to remote port 6618 are taken as core links.
-        /// Dns.GetHostEntry is not caught here, so a failed reverse lookup throws to Start.
+        /// A failed reverse lookup falls back to the remote IP address as the host name.
         /// </summary>
         private static List<NodeDetails> CoresConnectedToEdges()
         {
@@ -248,7 +261,7 @@ namespace GfcCIAgentService
 
             foreach (var tcpConn in tcpConnections)
             {
-                IPHostEntry host = Dns.GetHostEntry(tcpConn.RemoteEndPoint.Address);
+                IPHostEntry host = GetHostEntryOrAddress(tcpConn.RemoteEndPoint.Address);
                 string ipAddress = tcpConn.RemoteEndPoint.Address.ToString();
                 var nodeDetails = new NodeDetails { FQDN = host.HostName, IPAddress = ipAddress };
                 PrilaRiaLogger.Instance.log.Information("[CoresConnectedToEdges()] TCP list Connected Core: FQDN: " + host.HostName + ", IPAddress = " + ipAddress);
@@ -273,7 +286,7 @@ namespace GfcCIAgentService
 
             foreach (var tcpConn in tcpConnections)
             {
-                IPHostEntry host = Dns.GetHostEntry(tcpConn.RemoteEndPoint.Address);
+                IPHostEntry host = GetHostEntryOrAddress(tcpConn.RemoteEndPoint.Address);
                 string ipAddress = tcpConn.RemoteEndPoint.Address.ToString();
                 var nodeDetails = new ConnectedEdges { FQDN = host.HostName, IPAddress = ipAddress };
                 retList.Add(nodeDetails);
@@ -290,7 +303,7 @@ namespace GfcCIAgentService
             InfluxDataFormat influxdata = new InfluxDataFormat();
             try
             {
-                // Matches only shares whose instance name is a UNC path ending in "\FASTData".
+                // Matches the counter instance of the FASTData share, which Windows names "\\*\FASTData".
                 // Failures are logged, and an empty InfluxDataFormat is still returned and added.
                 string query = @"SELECT * FROM Win32_PerfRawData_Counters_SMBServerShares Where Name = '\\\\*\\FASTData'";
                 DataBuilderHelper.WMIBasedDataBuilder("smbserver", query, ref influxdata);
