@@ -50,7 +50,7 @@ namespace GfcCIAgentService
                     for (int i = 0; i < getTotalHistoryCount; i++)
                     {
                         time = queryHistory[i].Date;
-                        if (time.ToUniversalTime() >= timeFlagForUpdate)
+                        if (time >= timeFlagForUpdate)
                         {
                             // This strips the enum prefix from the name: 3 characters here and 2
                             // for the operation. A value with no named member gives a shorter
