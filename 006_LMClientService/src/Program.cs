@@ -16,7 +16,7 @@ namespace LMClientService
         public const int defaultFileSizeLimitBytes = 100000000;
 
         /// <summary>
-        /// Returns an empty string when the Briririo key is missing; a present key without DebugLogDir
+        /// Falls back to LMClient.log in the application directory when the Briririo key is missing; a present key without DebugLogDir
         /// yields just "\LMClient.log".
         /// </summary>
         private static string getFilePath()
@@ -28,6 +28,10 @@ namespace LMClientService
 				if (briririoDebugDirKey != null)
 				{
 					_baseLogPath = ((string)briririoDebugDirKey.GetValue("DebugLogDir")) + @"\LMClient.log";
+				}
+				else
+				{
+					_baseLogPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LMClient.log");
 				}
 			}
 
