@@ -131,7 +131,15 @@ namespace LMServerService.LMSCacher
 
         public void EmptyCache()
         {
-            _cache.Clear();
+            try
+            {
+                rwl.AcquireWriterLock(1000);
+                _cache.Clear();
+            }
+            finally
+            {
+                rwl.ReleaseWriterLock();
+            }
         }
     }
 
