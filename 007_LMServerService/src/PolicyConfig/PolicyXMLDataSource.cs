@@ -66,7 +66,7 @@ namespace LMServerService.PolicyConfig
             string strInstallDir = @"C:\Program Files\LormeVan";
             using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
-                RegistryKey briririoSubKey = hklm.OpenSubKey("Software/Briririo");
+                RegistryKey briririoSubKey = hklm.OpenSubKey(@"Software\Briririo");
                 if (briririoSubKey != null)
                 {
                     string strTemp = (string)briririoSubKey.GetValue("InstallationDir");
@@ -734,9 +734,10 @@ namespace LMServerService.PolicyConfig
         }
 
         /// <summary>
-        /// Moves a policy to a 1-based position. The position is shifted down by one here, so 1
-        /// becomes -1 (front of the list) and 3 becomes index 2 (after the third policy). Because
-        /// this happens before the try, the range log below reports the shifted value.
+        /// Moves a policy to a 0-based position, as the cmdlet's help gives it. The position is
+        /// shifted down by one here, so 0 becomes -1 (front of the list) and 3 becomes index 2
+        /// (after the third policy). Because this happens before the try, the range log below
+        /// reports the shifted value.
         /// </summary>
         public void ReorderPolicy(string policyName, int toPostion)
         {            
