@@ -89,9 +89,9 @@ namespace LMServerService.PrepopJobConfig
             // registry entries.
             using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
-                // The path uses a forward slash, while registry paths are normally separated by
-                // backslashes. If the key is not found, the hard-coded folder below is used.
-                RegistryKey productKey = hklm.OpenSubKey("Software/Briririo");
+                // The path uses a backslash, the registry path separator. If the key is not
+                // found, the hard-coded folder below is used.
+                RegistryKey productKey = hklm.OpenSubKey("Software\\Briririo");
                 if (productKey == null)
                 {
                     //Did not find the product registry key under LOCAL_MACHINE
