@@ -18,6 +18,7 @@ namespace LMServerService.StorageProvider
     {
         private string _fileStorageDir = "OfflineInventory";
         private string _filePath = string.Empty;
+        private static readonly object _fileLock = new object();
 
         public BSONFileStorageProvider(string tableName)
         {
@@ -40,14 +41,17 @@ namespace LMServerService.StorageProvider
         {
             var returnObject = new EntityNode<TEntity>();
 
-            if (!File.Exists(_filePath))
-                return returnObject;
-
-            using (BsonDataReader reader = new BsonDataReader(File.Open(_filePath, FileMode.Open)))
+            lock (_fileLock)
             {
-                JsonSerializer serializer = new JsonSerializer();
-                returnObject = (EntityNode<TEntity>)serializer.Deserialize(reader, typeof(EntityNode<TEntity>));
-                reader.Close();
+                if (!File.Exists(_filePath))
+                    return returnObject;
+
+                using (BsonDataReader reader = new BsonDataReader(File.Open(_filePath, FileMode.Open)))
+                {
+                    JsonSerializer serializer = new JsonSerializer();
+                    returnObject = (EntityNode<TEntity>)serializer.Deserialize(reader, typeof(EntityNode<TEntity>));
+                    reader.Close();
+                }
             }
 
             return returnObject;
@@ -79,7 +83,7 @@ namespace LMServerService.StorageProvider
         {
             EntityNode<T> _query = Deserialize<T>();
 
-            return _query.entities;
+            return _query.entities.Where(x => x.PartitionKey.Equals(partitionKey)).ToList();
         }
 
         public T GetSingle<T>(string partitionKey, string rowKey) where T : TableEntity
@@ -93,10 +97,13 @@ namespace LMServerService.StorageProvider
 
         public void Insert<T>(T entity) where T : TableEntity
         {
-            EntityNode<T> _query = Deserialize<T>();
-            _query.entities.Add(entity);
+            lock (_fileLock)
+            {
+                EntityNode<T> _query = Deserialize<T>();
+                _query.entities.Add(entity);
 
-            Serialize<T>(_query);
+                Serialize<T>(_query);
+            }
         }
 
         /// <summary>
@@ -105,34 +112,40 @@ namespace LMServerService.StorageProvider
         /// </summary>
         public void Replace<T>(string paritionKey, string rowKey, T replacementData, bool insertOrReplace) where T : TableEntity
         {
-            EntityNode<T> _query = Deserialize<T>();
-
-            var toBeReplaced = _query.entities.FirstOrDefault(i => i.PartitionKey.Equals(paritionKey) && i.RowKey.Equals(rowKey));
-            if (toBeReplaced != null)
+            lock (_fileLock)
             {
-                //get the index of the record to be replaced and replace it with replacementData
-                var i = _query.entities.IndexOf(toBeReplaced);
-                if (i != -1)
-                    _query.entities[i] = replacementData;
+                EntityNode<T> _query = Deserialize<T>();
 
-                Serialize<T>(_query);
-            }
-            else
-            {
-                // Insert reads the file again, which is harmless because no write has happened yet
-                // in this call.
-                if (insertOrReplace)
-                    Insert(replacementData);
+                var toBeReplaced = _query.entities.FirstOrDefault(i => i.PartitionKey.Equals(paritionKey) && i.RowKey.Equals(rowKey));
+                if (toBeReplaced != null)
+                {
+                    //get the index of the record to be replaced and replace it with replacementData
+                    var i = _query.entities.IndexOf(toBeReplaced);
+                    if (i != -1)
+                        _query.entities[i] = replacementData;
+
+                    Serialize<T>(_query);
+                }
+                else
+                {
+                    // Insert reads the file again, which is harmless because no write has happened yet
+                    // in this call.
+                    if (insertOrReplace)
+                        Insert(replacementData);
+                }
             }
         }
 
         public void DeleteEntry<T>(string partitionKey, string rowKey) where T : TableEntity
         {
-            EntityNode<T> _query = Deserialize<T>();
+            lock (_fileLock)
+            {
+                EntityNode<T> _query = Deserialize<T>();
 
-            if (_query != null)
-                if (_query.entities.RemoveAll(x => x.PartitionKey == partitionKey && x.RowKey == rowKey) > 0)
-                    Serialize<T>(_query);
+                if (_query != null)
+                    if (_query.entities.RemoveAll(x => x.PartitionKey == partitionKey && x.RowKey == rowKey) > 0)
+                        Serialize<T>(_query);
+            }
         }
 
         /// <summary>
@@ -141,11 +154,14 @@ namespace LMServerService.StorageProvider
         /// </summary>
         public void InsertBatch<T>(List<T> entities) where T : TableEntity
         {
-            EntityNode<T> _query = Deserialize<T>();
+            lock (_fileLock)
+            {
+                EntityNode<T> _query = Deserialize<T>();
 
-            _query.entities.AddRange(entities);
+                _query.entities.AddRange(entities);
 
-            Serialize<T>(_query);
+                Serialize<T>(_query);
+            }
         }
     }
 }
