@@ -29,7 +29,7 @@ namespace JalveTo.LMSConfig
             set { _IPAddress = value; }
         }
 
-        [Parameter(Mandatory = true, Position = 1, HelpMessage = "Pass connection info object")]
+        [Parameter(Mandatory = true, Position = 1, ValueFromPipeline = true, HelpMessage = "Pass connection info object")]
         public PSObject ConnInfoObject
         {
             get { return _connInfoObject; }
