@@ -129,13 +129,18 @@ namespace PSModules.Tests
             // The registry part is done; restarting the services needs the Service Control Manager, which is reported.
             Ok(Run("Add-TALVETRABackendServer", "Generic SMB", "[PSModules.GenericSMB]{\"NetBIOS\":\"nas1\",\"Username\":\"u\",\"Password\":\"p\"}"),
                 "WARNING: Error occurred while adding backend server.");
-            Run("Add-TALVETRABackendServer", "-Type", "2", "-Config", "[PSModules.DAS_iSCSIMount]{\"StorageName\":\"das1\",\"LocalPath\":\"/data/das1\"}");
+            Run("Add-TALVETRABackendServer", "-Type", "3", "-Config", "[PSModules.DAS_iSCSIMount]{\"StorageName\":\"das1\",\"LocalPath\":\"/data/das1\"}");
             Assert.Equal("u", Registry.LocalMachine.OpenSubKey(@"Briririo\Tum\Server\NasDB\nas1").GetValue("UserName"));
 
             Assert.Matches(@"Server\s+: das1\s+LocalPath : /data/das1\s+Server\s+: nas1", Run("Get-TALVETRABackendServerList").Out);
             Ok(Run("Remove-TALVETRABackendServer", "nas1"), "Backend server deleted successfully.");
             Ok(Run("Remove-TALVETRABackendServer", "nas1"), "WARNING: Backend server with this name not present.");
             Run("Remove-TALVETRABackendServer", "das1");
+
+            // Type 2 is Azure File Storage, as the help text lists it.
+            Run("Add-TALVETRABackendServer", "2", "[PSModules.AzureStorage]{\"StorageAcc\":\"acct1\",\"Username\":\"az\",\"Password\":\"k\"}");
+            Assert.Equal("az", Registry.LocalMachine.OpenSubKey(@"Briririo\Tum\Server\NasDB\acct1").GetValue("UserName"));
+            Run("Remove-TALVETRABackendServer", "acct1");
         }
 
         [Fact]

@@ -59,8 +59,7 @@ namespace PSModules
                 {
                     throw new Exception();
                 }
-                // Each type is accepted by its label or its number. "2" maps to the DAS / iSCSI
-                // branch, not to Azure as the help text lists it. Azure has no case at all.
+                // Each type is accepted by its label or its number, as the help text lists them.
                 switch (_ServerType.Trim())
                 {
                     case "Generic SMB":
@@ -79,8 +78,16 @@ namespace PSModules
                         }
                         break;
 
-                    case "DAS / iSCSI Mount":
+                    case "Azure File Storage":
                     case "2":
+                        AzureStorage AzureStorage_Obj = (AzureStorage)_config;
+                        ServerName = AzureStorage_Obj.StorageAcc;
+                        username = AzureStorage_Obj.Username;
+                        password = AzureStorage_Obj.Password;
+                        break;
+
+                    case "DAS / iSCSI Mount":
+                    case "3":
                         DAS_iSCSIMount DAS_iSCSIMount_Obj = (DAS_iSCSIMount)_config;
                         ServerName = DAS_iSCSIMount_Obj.StorageName;
                         localFolder = DAS_iSCSIMount_Obj.LocalPath;
@@ -216,7 +223,7 @@ namespace PSModules
 
 
     /// <summary>
-    /// Emits a DAS_iSCSIMount config, which the add cmdlet accepts under type "2".
+    /// Emits a DAS_iSCSIMount config, which the add cmdlet accepts under type "3".
     /// </summary>
     [Cmdlet(VerbsCommon.Add, "TLNDAS_iSCSI_Mount")]
     public class AddTLNDAS_iSCSI_Mount: PSCmdlet
