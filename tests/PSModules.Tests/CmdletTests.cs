@@ -99,6 +99,10 @@ namespace PSModules.Tests
             Ok(Run("Update-TALVETRAPrePopulationJob", allJob, "-StartTime", "04-01-2027 09:00:00", "-Filter", filter,
                 "-Frequency", "{\"JobType\":3,\"Value\":\"22nd\",\"ExecuteAt\":\"23:15:00\"}"), "successfully updated on LMS");
             Assert.Matches(@"Every 22nd of the month at 23:15:00[\s\S]*StartTime\s+: 04/01/2027 09:00:00", Run("Get-TALVETRADisplayPrePopulationJob", allJob).Out);
+            // A time alone keeps the job's filter and frequency; a date that does not exist is refused.
+            Ok(Run("Update-TALVETRAPrePopulationJob", allJob, "-StopTime", "05-01-2028 09:00:00"), "successfully updated on LMS");
+            Assert.Matches(@"Every 22nd of the month at 23:15:00[\s\S]*StopTime\s+: 05/01/2028 09:00:00", Run("Get-TALVETRADisplayPrePopulationJob", allJob).Out);
+            Assert.Contains("Incorrect format", Run("Update-TALVETRAPrePopulationJob", allJob, "-StopTime", "13-01-2028 09:00:00").Err);
 
             Ok(Run("Remove-TALVETRAPrePopulationJob", allJob), "deleted successfully");
             Ok(Run("Remove-TALVETRAPrePopulationJob"), "Pre-population jobs deleted successfully.");

@@ -351,7 +351,7 @@ namespace PSModules
 							// case-insensitively by containment. Jobs added for all edge servers
 							// carry the "*All*" marker written by AddPrePopulationJob. An empty
 							// CacheName array makes [0] throw.
-							if (prePopulationJobLMS.CacheName[0].ToLower().Contains(hostName.ToLower()) || prePopulationJobLMS.CacheName.Contains("*All*"))
+							if (prePopulationJobLMS.CacheName[0].ToLower().Contains(hostName.ToLower()) || prePopulationJobLMS.CacheName.Contains("*All*", StringComparer.OrdinalIgnoreCase))
 							{
 								JobFound = true;
 								WriteObject(prePopJobLMS);
@@ -403,7 +403,7 @@ namespace PSModules
 								var hostName = System.Net.Dns.GetHostName();
 								// Same visibility rule as for a single job. The host name is
 								// fetched on every iteration.
-								if (job.CacheName[0].ToLower().Contains(hostName.ToLower()) || job.CacheName.Contains("*All*"))
+								if (job.CacheName[0].ToLower().Contains(hostName.ToLower()) || job.CacheName.Contains("*All*", StringComparer.OrdinalIgnoreCase))
 								{
 									WriteObject(prePopulationJobLMS);
 								}
@@ -1632,51 +1632,57 @@ namespace PSModules
 
 					// Build the filter and frequency from the supplied parameters.
 
-					filterLMS.UNCPath = Filter.UNCPath;
-					if (Filter.Recurse == true)
+					if (Filter != null)
 					{
-						filterLMS.Recursive = 1;
-					}
-					else
-					{
-						filterLMS.Recursive = 0;
-					}
-					if (Filter.MetadataOnly == true)
-					{
-						filterLMS.MetadataOnly = 1;
-					}
-					else
-					{
-						filterLMS.MetadataOnly = 0;
-					}
-					if (Filter.LastModifiedTime != TimeSpan.Zero)
-					{
-						filterLMS.LastModifiedTime = (ulong)Filter.LastModifiedTime.TotalMilliseconds;
-					}
-					if (Filter.ExtensionFlag == ExtensionType.NoVal)
-					{
-						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.NoVal;
-					}
-					else if (Filter.ExtensionFlag == ExtensionType.Include)
-					{
-						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Include;
-					}
-					else if (Filter.ExtensionFlag == ExtensionType.Exclude)
-					{
-						filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Exclude;
-					}
-					if (Filter.ExtensionFlag == ExtensionType.NoVal)
-					{
-						filterLMS.Extensions = "";
-					}
-					else if (Filter.ExtensionFlag == ExtensionType.Include || Filter.ExtensionFlag == ExtensionType.Exclude)
-					{
-						filterLMS.Extensions = Filter.Extensions;
+						filterLMS.UNCPath = Filter.UNCPath;
+						if (Filter.Recurse == true)
+						{
+							filterLMS.Recursive = 1;
+						}
+						else
+						{
+							filterLMS.Recursive = 0;
+						}
+						if (Filter.MetadataOnly == true)
+						{
+							filterLMS.MetadataOnly = 1;
+						}
+						else
+						{
+							filterLMS.MetadataOnly = 0;
+						}
+						if (Filter.LastModifiedTime != TimeSpan.Zero)
+						{
+							filterLMS.LastModifiedTime = (ulong)Filter.LastModifiedTime.TotalMilliseconds;
+						}
+						if (Filter.ExtensionFlag == ExtensionType.NoVal)
+						{
+							filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.NoVal;
+						}
+						else if (Filter.ExtensionFlag == ExtensionType.Include)
+						{
+							filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Include;
+						}
+						else if (Filter.ExtensionFlag == ExtensionType.Exclude)
+						{
+							filterLMS.ExtensionFlag = Briririo.Zalvimex.Prime.Models.ExtensionType.Exclude;
+						}
+						if (Filter.ExtensionFlag == ExtensionType.NoVal)
+						{
+							filterLMS.Extensions = "";
+						}
+						else if (Filter.ExtensionFlag == ExtensionType.Include || Filter.ExtensionFlag == ExtensionType.Exclude)
+						{
+							filterLMS.Extensions = Filter.Extensions;
+						}
 					}
 
-					frequencyLMS.JobType = Frequency.JobType;
-					frequencyLMS.Value = Frequency.Value;
-					frequencyLMS.ExecuteAt = Frequency.ExecuteAt;
+					if (Frequency != null)
+					{
+						frequencyLMS.JobType = Frequency.JobType;
+						frequencyLMS.Value = Frequency.Value;
+						frequencyLMS.ExecuteAt = Frequency.ExecuteAt;
+					}
 
 
 					Briririo.Zalvimex.Prime.Models.PrePopulationLMSJob jobParams = new Briririo.Zalvimex.Prime.Models.PrePopulationLMSJob();
@@ -1686,8 +1692,8 @@ namespace PSModules
 					jobParams.StartTime = prePopulationJobLMS.StartTime;
 					jobParams.StopTime = prePopulationJobLMS.StopTime;
 
-					jobParams.Filters = filterLMS;
-					jobParams.Frequency = frequencyLMS;
+					jobParams.Filters = Filter != null ? filterLMS : prePopulationJobLMS.Filters;
+					jobParams.Frequency = Frequency != null ? frequencyLMS : prePopulationJobLMS.Frequency;
 
 					if (!string.IsNullOrEmpty(StartTime))
 					{
@@ -1721,7 +1727,7 @@ namespace PSModules
 			/// Parses "MM-dd-yyyy HH:mm:ss". When parsing fails, it reports which part has the
 			/// wrong width. For example, "3-15-2024 08:00:00" fails on the month part. A string
 			/// whose parts all have the right width but is still invalid, such as month 13, reaches
-			/// the final return and yields the default DateTime.
+			/// the end and throws a FormatException.
 			/// </summary>
 			private DateTime GetParsedDateTime(string dateString)
 			{
@@ -1794,7 +1800,7 @@ namespace PSModules
 					throw new FormatException("Incorrect format for DateTime parameter. Provide parameter in [MM-dd-yyyy HH:mm:ss] format.  For instance : 01-01-1900 01:01:01");
 				}
 
-				return output;
+				throw new FormatException("Incorrect format for DateTime parameter. Provide parameter in [MM-dd-yyyy HH:mm:ss] format.  For instance : 01-01-1900 01:01:01");
 			}
 
 		}
