@@ -116,12 +116,16 @@ namespace PSModules.Tests
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><policydb>"
                 + "<job><id>1</id><cachename>*</cachename><pathname>\\\\srv\\a</pathname><start_time>133000000000000000</start_time><stop_time>0</stop_time><end_time>0</end_time><recursive>1</recursive><metadataonly>0</metadataonly><last_mod_time>7200000</last_mod_time><frequency>30 9 * * 1</frequency><flags>0</flags></job>"
                 + "<job><id>2</id><cachename>EDGE1</cachename><pathname>\\\\srv\\b</pathname><start_time>0</start_time><stop_time>0</stop_time><end_time>0</end_time><recursive>0</recursive><metadataonly>1</metadataonly><last_mod_time>0</last_mod_time><frequency>0 22 */3 * *</frequency><flags>0</flags></job>"
+                + "<job><id>3</id><cachename>*</cachename><pathname>\\\\srv\\c</pathname><start_time>0</start_time><stop_time>0</stop_time><end_time>0</end_time><recursive>0</recursive><metadataonly>0</metadataonly><last_mod_time>0</last_mod_time><frequency>0 6 1,15 * *</frequency><flags>0</flags></job>"
+                + "<job><id>4</id><cachename>*</cachename><pathname>\\\\srv\\d</pathname><start_time>0</start_time><stop_time>0</stop_time><end_time>0</end_time><recursive>0</recursive><metadataonly>0</metadataonly><last_mod_time>0</last_mod_time><frequency>0 8 * 6 1-5</frequency><flags>0</flags></job>"
                 + "</policydb>");
 
             RunResult jobs = Run("Get-TALVETRACorePrePopulationJobs");
             Ok(jobs, "Every Monday at 09 : 30");
             Assert.Matches(@"CacheName\s+: \{All\}", jobs.Out);
             Assert.Contains("Every 3 days at 22 : 00", jobs.Out);
+            Assert.Contains("Every 1,15 of the month at 06 : 00", jobs.Out);
+            Assert.Contains("Every Monday-Friday at 08 : 00", jobs.Out);
             Ok(Run("Remove-TALVETRACorePrePopulationJob", "2"), "Pre-population job deleted successfully.");
             Assert.DoesNotContain("EDGE1", Run("Get-TALVETRACorePrePopulationJobs").Out);
             Assert.Contains("Error occurred while deleting", Run("Remove-TALVETRACorePrePopulationJob", "-JobID", "2").Err);

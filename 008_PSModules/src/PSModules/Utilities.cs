@@ -90,7 +90,8 @@ namespace PSModules
                 {
                     //check if the digit came from list of days of month
 
-                    int day = Convert.ToInt32(parts[2]);
+                    int day;
+                    bool singleDay = int.TryParse(parts[2], out day);
 
                     string suffix = "";
 
@@ -116,14 +117,14 @@ namespace PSModules
                             break;
                     }
 
-                    frequencyString = "Every " + parts[2] + suffix + " of the month at " + fancy(parts[1]) + " : " + fancy(parts[0]);
+                    frequencyString = "Every " + parts[2] + (singleDay ? suffix : "") + " of the month at " + fancy(parts[1]) + " : " + fancy(parts[0]);
                 }
                 else //maybe we are using day of week
                     if (!parts[3].Equals("*"))
                     {
-                        // This branch uses the month field to index the day-name table, offset by
-                        // one. A month value of 6 or more runs past the seven-entry array.
-                        frequencyString = "Every " + days[Convert.ToInt32(parts[3]) + 1] + " at " + fancy(parts[1]) + " : " + fancy(parts[0]);
+                        // This branch names the days in the day-of-week field, such as "1-5" giving
+                        // "Monday-Friday".
+                        frequencyString = "Every " + string.Join("", parts[4].Select(c => c >= '0' && c <= '6' ? days[c - '0'] : c.ToString())) + " at " + fancy(parts[1]) + " : " + fancy(parts[0]);
                     }
 
                     else
