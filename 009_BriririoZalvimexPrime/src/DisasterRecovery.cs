@@ -326,16 +326,21 @@ namespace Briririo.Zalvimex.Prime
                 proc.StartInfo.CreateNoWindow = true;
                 proc.StartInfo.UseShellExecute = false;
 
-                // Cabinet.bat runs with argument "2" in a hidden process. The call does not wait
-                // for it, so makeTheBoxPrimary can begin while the restore is still running.
-                // Launch failures are swallowed.
+                // Cabinet.bat runs with argument "2" in a hidden process. The call waits for it to
+                // exit, so makeTheBoxPrimary begins only after the restore has finished.
+                // Launch failures throw.
                 cmd.Append(string.Format(@"{0}\config\Cabinet.bat", nPath));
                 proc.StartInfo.FileName = cmd.ToString();
                 proc.StartInfo.Arguments = "2";
                 proc.Start();
+                proc.WaitForExit();
                 cmd.Remove(0, cmd.Length);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                throw new Exception(String.Format("{0}. DisasterRecovery.restoreConfiguration. Unable to run the restore script, error is {1}.",
+                                                    DateTime.Now, ex.Message), ex);
+            }
         }
 
         //do the simple thing of deleting the leasesdb file here
