@@ -60,6 +60,8 @@ namespace Briririo.Zalvimex.Prime.GaldaLorLMSConfig
                         }
                     }
                 }
+                if (errorString == null)
+                    errorString = ex.Message;
             }
             catch (Exception ex)
             {
