@@ -221,9 +221,17 @@ namespace Briririo.Zalvimex.Prime
 
         public static bool GetBooleanValue(string path, string valueName)
         {
-            // Registry values are never stored as bool, so this cast only succeeds if GetValue
-            // yields a boxed bool.
-            return (bool)GetValue(path, valueName);
+            // Registry values are never stored as bool, so a DWord or string value is converted.
+            object value = GetValue(path, valueName);
+            string sValue = value as string;
+            if (sValue != null)
+            {
+                bool bValue;
+                if (bool.TryParse(sValue, out bValue))
+                    return bValue;
+                return Convert.ToInt32(sValue) != 0;
+            }
+            return Convert.ToBoolean(value);
         }
 
         public static void CreateKey(string path)
