@@ -412,15 +412,16 @@ namespace Briririo.Zalvimex.Prime
                 return 1;
             }
             StringBuilder sOrigPath = new StringBuilder(oDBParm.sTempDocPath);
-            StringBuilder sTmpPath = new StringBuilder(oDBParm.sDocPath);
             //Copy the temp file to original
             try
             {
-                // The exclusive lock on the live file has to be released before File.Copy can
-                // overwrite it, so the close comes first.
+                // The live file is rewritten through the stream that holds its exclusive lock, and
+                // the lock is released only after the new contents are written.
+                byte[] abContents = File.ReadAllBytes(sOrigPath.ToString());
+                oDBParm.oXFile.SetLength(0);
+                oDBParm.oXFile.Write(abContents, 0, abContents.Length);
+                oDBParm.oXFile.Flush();
                 ClosePolicyDB(ref oDBParm);
-
-                File.Copy(sOrigPath.ToString(), sTmpPath.ToString(), true);
             }
             catch
             {
@@ -520,18 +521,20 @@ namespace Briririo.Zalvimex.Prime
             }
 
             StringBuilder sOrigPath = new StringBuilder(oDBParm.sTempDocPath);
-            StringBuilder sTmpPath = new StringBuilder(oDBParm.sDocPath);
             //Copy the temp file to original
             try
             {
-                // The live file's lock must be released before it can be overwritten by the temp
-                // copy.
+                // The live file is overwritten with the temp copy through the stream that holds
+                // its lock, and the lock is released afterwards.
+                byte[] abContents = File.ReadAllBytes(sOrigPath.ToString());
+                oDBParm.oXFile.SetLength(0);
+                oDBParm.oXFile.Write(abContents, 0, abContents.Length);
+                oDBParm.oXFile.Flush();
                 ClosePolicyDB(ref oDBParm);
-
-                File.Copy(sOrigPath.ToString(), sTmpPath.ToString(), true);
             }
             catch
             {
+                ClosePolicyDB(ref oDBParm);
                 ulRet = 1;
             }
             if (ulRet == 2)
