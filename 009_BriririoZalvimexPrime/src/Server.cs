@@ -376,9 +376,9 @@ namespace Briririo.Zalvimex.Prime
             Int64 lValue;
             int iLval = 0;
 
-            // The cast expects an integer value; a missing or non-integer AutoDFS value throws
+            // The conversion accepts a 32-bit or 64-bit value; a non-numeric AutoDFS value throws
             // here.
-            iLval = (int)RegistryBackend.GetValue("Briririo", "AutoDFS");
+            iLval = Convert.ToInt32(RegistryBackend.GetValue("Briririo", "AutoDFS"));
 
             // Only the exact value 1 counts as on; every other stored number reads as off.
             if (1 == iLval)
