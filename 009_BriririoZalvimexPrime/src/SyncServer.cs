@@ -221,10 +221,11 @@ namespace Briririo.Zalvimex.Prime
 		{
 			StringBuilder sbKey = new StringBuilder();
 
-			sbKey.Append(@"Briririo\TFS\portal");
-			// The index is appended with no separator, so index 2 reads from
-			// "Briririo\TFS\portal2".
-			sbKey.Append(index);
+			sbKey.Append(@"Briririo\TFS");
+			// The index selects an entry of the PortalIds list, whose name is the portal's
+			// subkey under Briririo\TFS.
+			sbKey.Append(@"\");
+			sbKey.Append(GetPortalIds()[index]);
 			sServerName = RegistryBackend.GetStringValue(sbKey.ToString(), "ServerName");
 			sServerIP = RegistryBackend.GetStringValue(sbKey.ToString(), "ServerAddress");
 		}
