@@ -629,17 +629,16 @@ namespace Briririo.Zalvimex.Prime
 		{
 			int iLastError = 0;
 			string sExecutableDir = null;
-			DisableAllServices();
-			EnableAllServices();
 			sExecutableDir = DirectoryHelper.getInstallDir();
 			if (sExecutableDir == null || sExecutableDir.Length <= 0)
 			{
 				throw new Exception(String.Format("{0}. System.scDiskHelper. Unable to get install directory. Error is {1}.", DateTime.Now, iLastError));
 			}
+			DisableAllServices();
 			StringBuilder process = new StringBuilder();
 			// lpApplicationName is null, so the first token is taken as the executable path and
 			// "diskScrub.exe" reaches the program as its first argument.
-			process.Append(String.Format(@"{0}\bin\diskScrub.exe diskScrub.exe /service", sExecutableDir));
+			process.Append(String.Format(@"""{0}\bin\diskScrub.exe"" diskScrub.exe /service", sExecutableDir));
 
 			STARTUPINFO si = new STARTUPINFO();
 			PROCESS_INFORMATION pi = new PROCESS_INFORMATION();
@@ -648,12 +647,14 @@ namespace Briririo.Zalvimex.Prime
 			if (!CreateProcess(null, process.ToString(), null, null, false, 0, IntPtr.Zero, null, ref si, out pi))
 			{
 				iLastError = Marshal.GetLastWin32Error();
+				EnableAllServices();
 				throw new Exception(String.Format("{0}. scDiskHelper. Unable to execute diskScrub.exe /service. Error is {1}.", DateTime.Now, iLastError));
 			}
 			// Blocks until the scrubber exits; its exit code is not read.
 			WaitForSingleObject(pi.hProcess, INFINITE);
 			CloseHandle(pi.hProcess);
 			CloseHandle(pi.hThread);
+			EnableAllServices();
 			// CleanDiskType is written only after the scrubber has finished, and a plain scrub
 			// writes no value.
 			if (oOperation == CLEARDISKOPERATION.opClearDisk)
