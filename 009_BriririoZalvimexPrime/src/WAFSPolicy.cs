@@ -43,11 +43,11 @@ namespace Briririo.Zalvimex.Prime
             oKey.Append("\\");
             oKey.Append(sSubkey);
 
-            if (sCacheName != null || string.Empty != sCacheName)
+            if (sCacheName != null && string.Empty != sCacheName)
             {
                 RegistryBackend.SetValue(oKey.ToString(), "CacheName", sCacheName);
             }
-            if (sPath != null || string.Empty != sPath)
+            if (sPath != null && string.Empty != sPath)
             {
                 RegistryBackend.SetValue(oKey.ToString(), "path", sPath);
             }
