@@ -155,12 +155,11 @@ namespace RFASTSetupWizard
                     {
                         // && binds tighter than ||. Port 6622 is probed only when SSL is set or
                         // both credentials are non-empty. Port 6621 is probed whenever that first
-                        // part is false. Port 6621 is also probed when the first part is true and
-                        // 6622 answered.
+                        // part is false.
                         bool _proceed = true;
 
                         //if core is not reachable 
-                        if ((EdgConfigSSLFlag || (EdgConfigUsername != String.Empty) && (EdgConfigPassword != String.Empty)) && !isCoreReachable(EdgConfigIPAddress, "6622") || !isCoreReachable(EdgConfigIPAddress, "6621"))
+                        if ((EdgConfigSSLFlag || (EdgConfigUsername != String.Empty) && (EdgConfigPassword != String.Empty)) ? !isCoreReachable(EdgConfigIPAddress, "6622") : !isCoreReachable(EdgConfigIPAddress, "6621"))
                         {
                             //ask user whether configure core anyway
                             _proceed = MessageBox.Show("Core is not reachable.Do you still want to configure core?", "Global File Cache - Core Configuration", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes ? true : false;
