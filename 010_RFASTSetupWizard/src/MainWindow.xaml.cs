@@ -70,7 +70,9 @@ namespace RFASTSetupWizard
 
             if (_selectedPage != null)
             {
-                fillPage(_selectedPage);
+                currentPage.IsCurrent = false;
+                currentPage = _selectedPage;
+                fillPage(currentPage);
             }
         }
 
