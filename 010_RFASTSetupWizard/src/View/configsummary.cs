@@ -115,14 +115,22 @@ namespace RFASTSetupWizard.View
         }
 
         /// <summary>
-        /// Runs on the UI thread once the worker finishes, whether or not the work threw. It turns
-        /// the Exit button into Finish and, on client machines, sets the sync service to automatic
-        /// and starts it.
+        /// Runs on the UI thread once the worker finishes, whether or not the work threw. If the
+        /// work succeeded, it turns the Exit button into Finish and, on client machines, sets the
+        /// sync service to automatic and starts it.
         /// </summary>
         private void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Window parentWindow = Window.GetWindow(this);
             var btnExit = (Button)parentWindow.FindName("btnExit");
+            if (e.Error != null)
+            {
+                this.tblockStatus.Text = e.Error.Message;
+                this.tblockStatus.Foreground = new SolidColorBrush(Colors.Red);
+                btnExit.Visibility = Visibility.Visible;
+                return;
+            }
+
             btnExit.Content = "Finish";
             btnExit.Visibility = Visibility.Visible;
 
