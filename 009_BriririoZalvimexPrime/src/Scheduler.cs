@@ -411,13 +411,12 @@ namespace Briririo.Zalvimex.Prime
                 ClosePolicyDB(ref oDBParm);
                 return 1;
             }
-            StringBuilder sOrigPath = new StringBuilder(oDBParm.sTempDocPath);
             //Copy the temp file to original
             try
             {
                 // The live file is rewritten through the stream that holds its exclusive lock, and
                 // the lock is released only after the new contents are written.
-                byte[] abContents = File.ReadAllBytes(sOrigPath.ToString());
+                byte[] abContents = File.ReadAllBytes(sTempDocPath);
                 oDBParm.oXFile.SetLength(0);
                 oDBParm.oXFile.Write(abContents, 0, abContents.Length);
                 oDBParm.oXFile.Flush();
@@ -434,7 +433,7 @@ namespace Briririo.Zalvimex.Prime
             //Finally delete the temp file
             try
             {
-                File.Delete(sOrigPath.ToString());
+                File.Delete(sTempDocPath);
             }
             catch
             {
@@ -520,13 +519,12 @@ namespace Briririo.Zalvimex.Prime
                 return 1;
             }
 
-            StringBuilder sOrigPath = new StringBuilder(oDBParm.sTempDocPath);
             //Copy the temp file to original
             try
             {
                 // The live file is overwritten with the temp copy through the stream that holds
                 // its lock, and the lock is released afterwards.
-                byte[] abContents = File.ReadAllBytes(sOrigPath.ToString());
+                byte[] abContents = File.ReadAllBytes(sTempDocPath);
                 oDBParm.oXFile.SetLength(0);
                 oDBParm.oXFile.Write(abContents, 0, abContents.Length);
                 oDBParm.oXFile.Flush();
@@ -544,7 +542,7 @@ namespace Briririo.Zalvimex.Prime
             //Finally delete the temp file
             try
             {
-                File.Delete(sOrigPath.ToString());
+                File.Delete(sTempDocPath);
             }
             catch
             {
