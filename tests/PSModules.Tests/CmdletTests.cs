@@ -25,7 +25,7 @@ namespace PSModules.Tests
         }
 
         [Fact]
-        public void J1_LmsConfiguration_RegistersCustomerAndKeepsNssCredentials()
+        public void LmsConfiguration_RegistersCustomerAndKeepsNssCredentials()
         {
             Ok(Run("Set-GaldaLorLMSConfigurationInfo", "-CustomerID", "CUSTPS"), "submitted successfully");
             try
@@ -42,7 +42,7 @@ namespace PSModules.Tests
         }
 
         [Fact]
-        public void J2_SiteRegistration_IsRefusedByTheServer_ForRolesNotYetRegistered()
+        public void SiteRegistration_IsRefusedByTheServer_ForRolesNotYetRegistered()
         {
             Registry.LocalMachine.CreateSubKey(@"Software\Briririo\LicenseKey").DeleteValue("siteGUID", false);
             Ok(Run("Set-TALVETRALicenseConfiguration_v2", "127.0.0.1", "CUSTPS", "edge"), "Unable to retrieve the siteGUID");
@@ -61,7 +61,7 @@ namespace PSModules.Tests
         }
 
         [Fact]
-        public void J3_Policies_AndRules_AreCreatedListedUpdatedAndRemoved()
+        public void Policies_AndRules_AreCreatedListedUpdatedAndRemoved()
         {
             Ok(Run("New-TLNFSPolicy", "docs", "any"), "Policy added successfully.");
             Assert.Contains("Policy with the same name already exists.", Run("New-TLNFSPolicy", "docs", "all").Err);
@@ -81,7 +81,7 @@ namespace PSModules.Tests
         }
 
         [Fact]
-        public void J4_PrePopulationJobs_OnTheServer_AllEdgeJobsReachEveryEdge()
+        public void PrePopulationJobs_OnTheServer_AllEdgeJobsReachEveryEdge()
         {
             SetLicenseClient("LicenseServer", "127.0.0.1");
             SetLicenseClient("IntendedRole", "edge");
@@ -110,7 +110,7 @@ namespace PSModules.Tests
         }
 
         [Fact]
-        public void J5_CorePrePopulationJobs_AreListedAndRemovedFromTheLocalPolicyDatabase()
+        public void CorePrePopulationJobs_AreListedAndRemovedFromTheLocalPolicyDatabase()
         {
             File.WriteAllText(Path.Combine(_lms.ConfigDir, "FASTShare$", "Scheduler", "policydb.xml"),
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><policydb>"
@@ -132,7 +132,7 @@ namespace PSModules.Tests
         }
 
         [Fact]
-        public void J6_BackendServers_AreAddedListedAndRemovedInTheRegistry()
+        public void BackendServers_AreAddedListedAndRemovedInTheRegistry()
         {
             // The registry part is done; restarting the services needs the Service Control Manager, which is reported.
             Ok(Run("Add-TALVETRABackendServer", "Generic SMB", "[PSModules.GenericSMB]{\"NetBIOS\":\"nas1\",\"Username\":\"u\",\"Password\":\"p\"}"),
@@ -152,7 +152,7 @@ namespace PSModules.Tests
         }
 
         [Fact]
-        public void J7_CoreAppliances_AreAddedListedAndRemoved()
+        public void CoreAppliances_AreAddedListedAndRemoved()
         {
             Run("Add-TALVETRACoreAppliance", "core1", "10.0.0.5", "$true", "admin", "secret");
 
@@ -162,7 +162,7 @@ namespace PSModules.Tests
         }
 
         [Fact]
-        public void J8_ThrottlingAndCacheCleaner_AreSetAndReadBack()
+        public void ThrottlingAndCacheCleaner_AreSetAndReadBack()
         {
             Run("Set-TALVETRAThrottling", "-WriteByteMax", "2048", "-WriteByteRate", "512");
             Assert.Matches(@"QOSWriteByteMaxKB\s+: 2048\s+QOSWriteByteRateKB : 512\s+QOSFetchByteMaxKB\s+: 0", Run("Get-TALVETRAThrottling").Out);
@@ -176,7 +176,7 @@ namespace PSModules.Tests
         }
 
         [Fact]
-        public void J9_HostSetup_WritesTheMinimumRequirement_AndReportsTheServiceAccountStep()
+        public void HostSetup_WritesTheMinimumRequirement_AndReportsTheServiceAccountStep()
         {
             Run("Set-MinReqRegistryValue", "Yes");
             Assert.Equal("Yes", Registry.LocalMachine.OpenSubKey(@"Software\Briririo").GetValue("MinimumRequirement"));
