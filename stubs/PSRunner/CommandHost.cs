@@ -44,7 +44,7 @@ namespace PSRunner
             this.input = input;
         }
 
-        /// <summary>Runs one cmdlet; returns 0, or 1 when binding fails or the cmdlet ends with an error.</summary>
+        /// <summary>Runs one cmdlet; returns 0, 2 when no cmdlet is named, or 1 when the cmdlet is not found, binding fails or the cmdlet ends with an error.</summary>
         public int Run(string[] args)
         {
             List<string> arguments = new List<string>(args);
@@ -385,20 +385,19 @@ namespace PSRunner
                 WriteList(psObject.Properties.Select(p => new KeyValuePair<string, object>(p.Name, p.Value)));
                 return;
             }
-            object value = sendToPipeline;
-            if (value == null)
+            if (sendToPipeline == null)
             {
                 return;
             }
-            if (IsScalar(value))
+            if (IsScalar(sendToPipeline))
             {
-                output.WriteLine(Convert.ToString(value, CultureInfo.CurrentCulture));
+                output.WriteLine(Convert.ToString(sendToPipeline, CultureInfo.CurrentCulture));
             }
-            else if (value is IDictionary dictionary)
+            else if (sendToPipeline is IDictionary dictionary)
             {
                 WriteList(dictionary.Keys.Cast<object>().Select(k => new KeyValuePair<string, object>(k.ToString(), dictionary[k])));
             }
-            else if (value is IEnumerable items)
+            else if (sendToPipeline is IEnumerable items)
             {
                 foreach (object item in items)
                 {
@@ -407,9 +406,9 @@ namespace PSRunner
             }
             else
             {
-                WriteList(value.GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance)
+                WriteList(sendToPipeline.GetType().GetMembers(BindingFlags.Public | BindingFlags.Instance)
                     .Where(m => m is FieldInfo || (m is PropertyInfo p && p.CanRead && p.GetIndexParameters().Length == 0))
-                    .Select(m => new KeyValuePair<string, object>(m.Name, m is FieldInfo f ? f.GetValue(value) : ((PropertyInfo)m).GetValue(value))));
+                    .Select(m => new KeyValuePair<string, object>(m.Name, m is FieldInfo f ? f.GetValue(sendToPipeline) : ((PropertyInfo)m).GetValue(sendToPipeline))));
             }
         }
 
