@@ -25,13 +25,13 @@ namespace GfcCIAgentService
         {
             // The saved index is this collector's own, so EventLogDataCollector moving its index
             // forward does not hide entries from it. It starts after the last entry it read.
-            int LastEventLogIndex = Globals.LastFileTransferLogIndex;
+            int lastFileTransferLogIndex = Globals.LastFileTransferLogIndex;
             EventLog eventLog = new EventLog() { Log = "Briririo" };
             try
             {
                 // This query is deferred, so each Count, Max and helper call enumerates the log
                 // again.
-                IEnumerable<EventLogEntry> eventLogEntries = eventLog.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((Func<EventLogEntry, bool>)(x => x.Index > LastEventLogIndex));
+                IEnumerable<EventLogEntry> eventLogEntries = eventLog.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((Func<EventLogEntry, bool>)(x => x.Index > lastFileTransferLogIndex));
 
                 if (eventLogEntries.Count() > 0)
                 {
