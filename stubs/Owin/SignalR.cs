@@ -103,7 +103,7 @@ namespace Microsoft.AspNet.SignalR
     {
         public string Id;
         public string[] Hubs;
-        public HttpListenerResponse Stream;
+        public HttpListenerResponse Response;
         public IRequest Request;
         public readonly object WriteLock = new object();
     }
@@ -201,7 +201,7 @@ namespace Microsoft.AspNet.SignalR
 
         private void Connect(HttpListenerContext context, string id, string[] hubs, bool isNew)
         {
-            var connection = new ClientConnection { Id = id, Hubs = hubs, Stream = context.Response, Request = new OwinRequest(context.Request) };
+            var connection = new ClientConnection { Id = id, Hubs = hubs, Response = context.Response, Request = new OwinRequest(context.Request) };
             context.Response.ContentType = "text/event-stream";
             context.Response.SendChunked = true;
             Write(connection, "initialized");
@@ -292,8 +292,8 @@ namespace Microsoft.AspNet.SignalR
             {
                 lock (connection.WriteLock)
                 {
-                    connection.Stream.OutputStream.Write(bytes, 0, bytes.Length);
-                    connection.Stream.OutputStream.Flush();
+                    connection.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    connection.Response.OutputStream.Flush();
                 }
             }
             catch (Exception)
@@ -309,7 +309,7 @@ namespace Microsoft.AspNet.SignalR
             {
                 return;
             }
-            try { removed.Stream.Abort(); } catch (Exception) { }
+            try { removed.Response.Abort(); } catch (Exception) { }
             foreach (string hub in removed.Hubs)
             {
                 try
@@ -328,7 +328,7 @@ namespace Microsoft.AspNet.SignalR
             foreach (ClientConnection connection in connections.Values.ToArray())
             {
                 connections.TryRemove(connection.Id, out _);
-                try { connection.Stream.Abort(); } catch (Exception) { }
+                try { connection.Response.Abort(); } catch (Exception) { }
             }
         }
 
