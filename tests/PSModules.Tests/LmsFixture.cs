@@ -65,7 +65,7 @@ namespace PSModules.Tests
             _serviceType.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_service, args);
         }
 
-        /// <summary>mono PSRunner.exe args..., with the given standard input.</summary>
+        /// <summary>Runs PSRunner's CommandHost in this process, as mono PSRunner.exe args... would, with the given standard input.</summary>
         public static RunResult RunWithInput(string input, params string[] args)
         {
             var output = new StringWriter();
