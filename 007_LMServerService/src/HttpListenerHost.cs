@@ -97,7 +97,7 @@ namespace LMServerService
             catch (Exception ex)
             {
                 PrilaRiaLogger.Instance.log?.Error(ex, "[HttpListenerHost] Error serving {0}", context.Request.Url);
-                try { context.Response.StatusCode = 500; } catch { }
+                try { context.Response.StatusCode = (int)HttpStatusCode.InternalServerError; } catch { }
             }
             finally
             {

@@ -90,8 +90,8 @@ namespace IxdaDor.Tests
                 }
                 using (var log = new EventLog("Briririo") { Source = "TUM" })
                 {
-                    log.WriteEvent(new EventInstance(1073742104, 0), "Result=SUCCESS:Filename=" + file + ".system:SID=S-1-5-18\n");
-                    log.WriteEvent(new EventInstance(1073742104, 0), "Result=SUCCESS:Filename=" + file + ":SID=S-1-5-21-1-1001\n");
+                    log.WriteEvent(new EventInstance(IxdaDor.Helpers.SubConstants.EVNT_INST_ID, 0), "Result=SUCCESS:Filename=" + file + ".system:SID=S-1-5-18\n");
+                    log.WriteEvent(new EventInstance(IxdaDor.Helpers.SubConstants.EVNT_INST_ID, 0), "Result=SUCCESS:Filename=" + file + ":SID=S-1-5-21-1-1001\n");
                 }
                 Assert.True(received.TryTake(out string path, 15000));
                 Assert.Equal(file, path);

@@ -57,7 +57,7 @@ namespace LMServerService.Tests
             _server.Unregister();
             Assert.Equal("ERROR_LMS_NOT_REGISTERED", Check("CUST1", "SITE-NEW"));
 
-            // awscvo is a licence mode of its own (it was misspelt in the table lookup).
+            // awscvo is a licence mode of its own.
             _server.Register("CUST1", "awscvo");
             Assert.Equal("ERROR_CUSTOMERID_MISMATCH", Check("OTHER", "SITE-NEW"));
             Assert.Equal("ERROR_LICENSE_NOT_ALLOCATED", Check("CUST1", "SITE-NEW"));
@@ -84,8 +84,7 @@ namespace LMServerService.Tests
         {
             Assert.Equal(HttpStatusCode.OK, _server.Send(HttpMethod.Delete, "policies").StatusCode);
             Assert.Equal(HttpStatusCode.OK, _server.Send(HttpMethod.Post, "policies/docs-1", new { _policyName = "docs-1", _matchType = "any", _isRuleEnabled = true }).StatusCode);
-            // 3 is "beginswith" on the wire of the policy client.
-            Assert.Equal("1", _server.Text(HttpMethod.Post, "policies/docs-1/rules", new { _ruleType = 1, _ruleCondition = 3, _ruleValue = @"\\srv\docs" }));
+            Assert.Equal("1", _server.Text(HttpMethod.Post, "policies/docs-1/rules", new { _ruleType = (int)RuleType.filePath, _ruleCondition = (int)RuleCondition.beginswith, _ruleValue = @"\\srv\docs" }));
 
             var policies = JArray.Parse(_server.Text(HttpMethod.Get, "policies"));
             Assert.Equal("docs-1", (string)policies.Single()["_policyName"]);

@@ -26,7 +26,7 @@ namespace Libraries.Tests
             EventLogEntry entry = LastEntry("FileTransferParser", message);
             Assert.NotNull(entry);
             Assert.Equal(EventLogEntryType.Information, entry.EntryType);
-            Assert.Equal(2, entry.EventID);
+            Assert.Equal((int)EventIdType.General, entry.EventID);
             Assert.Equal((short)CategoryType.General, entry.CategoryNumber);
         }
 
