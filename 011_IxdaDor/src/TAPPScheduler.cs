@@ -130,8 +130,8 @@ namespace IxdaDor
         {
             var isClient = string.Empty;
 
-            var beatrole = string.Format(@"Briririo\Tum\{0}\Sysid", "Client");
-            var clentSubKey = hklm.OpenSubKey(beatrole);
+            var clientSysidKeyPath = string.Format(@"Briririo\Tum\{0}\Sysid", "Client");
+            var clentSubKey = hklm.OpenSubKey(clientSysidKeyPath);
             if (clentSubKey != null)
             {
                 isClient = (string)clentSubKey.GetValue("Isclient");

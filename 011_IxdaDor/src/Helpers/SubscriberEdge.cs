@@ -79,13 +79,13 @@ namespace IxdaDor.Helpers
                         convertedString = convertedString.Replace("TafsMtPt:", "TafsMtPt");
                     }                   
                     string[] dictValues = convertedString.Split(':');                    
-                    Dictionary<string, string> dictValuesDiseSem = new Dictionary<string, string>();
+                    Dictionary<string, string> messageFields = new Dictionary<string, string>();
                     foreach (string dictVal in dictValues)
                     {
                         var dicValSplit = dictVal.Split('=');
-                        dictValuesDiseSem.Add(dicValSplit[0], dicValSplit[1]);
+                        messageFields.Add(dicValSplit[0], dicValSplit[1]);
                     }
-                    string filePath = CheckForFTCompletion(dictValuesDiseSem);
+                    string filePath = CheckForFTCompletion(messageFields);
                     if (filePath != string.Empty)
                     {
                         if (filePath.Contains("TafsMtPt"))
