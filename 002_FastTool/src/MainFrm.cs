@@ -766,10 +766,10 @@ namespace FastTool
                 }
                 localFAST.DeleteValue(key);
             }
-            catch (Exception dfda)
+            catch (Exception ex)
             {
-                Console.WriteLine(dfda.ToString());
-                MessageBox.Show(dfda.Message, "Exception", MessageBoxButtons.OKCancel);
+                Console.WriteLine(ex.ToString());
+                MessageBox.Show(ex.Message, "Exception", MessageBoxButtons.OKCancel);
                 return false;
             }
             return true;
@@ -807,9 +807,9 @@ namespace FastTool
                 dirtyregentryarray.Add(keyname, unicode.GetString(bytearray));
 
             }//end try
-            catch (Exception addfd)
+            catch (Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(addfd.Message, "Exception",
+                System.Windows.Forms.MessageBox.Show(ex.Message, "Exception",
                                                      System.Windows.Forms.MessageBoxButtons.OKCancel);
             }
             return true;
