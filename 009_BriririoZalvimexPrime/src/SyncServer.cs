@@ -219,15 +219,9 @@ namespace Briririo.Zalvimex.Prime
 		/// </summary>
 		public void GetPortalbyIndex(int index, out string sServerName, out string sServerIP)
 		{
-			StringBuilder sbKey = new StringBuilder();
-
-			sbKey.Append(@"Briririo\TFS");
 			// The index selects an entry of the PortalIds list, whose name is the portal's
 			// subkey under Briririo\TFS.
-			sbKey.Append(@"\");
-			sbKey.Append(GetPortalIds()[index]);
-			sServerName = RegistryBackend.GetStringValue(sbKey.ToString(), "ServerName");
-			sServerIP = RegistryBackend.GetStringValue(sbKey.ToString(), "ServerAddress");
+			GetPortalInfoByUniqueId(GetPortalIds()[index], out sServerName, out sServerIP);
 		}
 		/// <summary>
 		/// Get the portal with a given unique id. Same as GetTFSServerByUniqueID.
