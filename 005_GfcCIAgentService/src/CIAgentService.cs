@@ -50,6 +50,8 @@ namespace GfcCIAgentService
 
         /// <summary>
         /// One collection cycle. A collector that fails is logged and skipped; the others still run.
+        /// When the event-log entries read are not accepted, the saved index is set back, so the
+        /// next cycle sends them again.
         /// </summary>
         public void RunCycle()
         {
@@ -59,12 +61,15 @@ namespace GfcCIAgentService
             UploadMetrics(GFCLakeCategory.AGENT, Collect(new SystemPerformanceDataCollector(new List<InfluxDataFormat>())));
             UploadMetrics(GFCLakeCategory.AGENT, Collect(new WinUpdatesDataCollector(new List<InfluxDataFormat>())));
             UploadMetrics(roleCategory, Collect(new GFCPerformanceDataCollector(new List<InfluxDataFormat>())));
-            UploadMetrics(roleCategory, Collect(new FileTransfersDetailsDC(new List<InfluxDataFormat>())));
+            int lastFileTransferLogIndex = Globals.LastFileTransferLogIndex;
+            if (!UploadMetrics(roleCategory, Collect(new FileTransfersDetailsDC(new List<InfluxDataFormat>()))))
+                Globals.LastFileTransferLogIndex = lastFileTransferLogIndex;
             UploadMetrics(GFCLakeCategory.LMS, Collect(new MgtServerInfoDataCollector(new List<InfluxDataFormat>())));
 
+            int lastEventLogIndex = Globals.LastEventLogIndex;
             List<object> logs = Collect(new EventLogDataCollector(new List<object>()));
-            if (logs.Count > 0)
-                CloudInsightsAPIManager.IngestLogs(logs);
+            if (logs.Count > 0 && !CloudInsightsAPIManager.IngestLogs(logs))
+                Globals.LastEventLogIndex = lastEventLogIndex;
         }
 
         private static List<object> Collect<T>(IDataCollectorHelper<T> collector)
@@ -81,12 +86,13 @@ namespace GfcCIAgentService
         }
 
         /// <summary>
-        /// Adds the global tags each record lacks and posts the batch, if there is one.
+        /// Adds the global tags each record lacks and posts the batch, if there is one. False when
+        /// the batch was not accepted.
         /// </summary>
-        private static void UploadMetrics(string lakeCategory, List<object> metrics)
+        private static bool UploadMetrics(string lakeCategory, List<object> metrics)
         {
             if (metrics.Count == 0)
-                return;
+                return true;
             foreach (InfluxDataFormat record in metrics)
             {
                 foreach (KeyValuePair<string, string> tag in GlobalTags.TagCollection)
@@ -95,7 +101,7 @@ namespace GfcCIAgentService
                         record.tags.Add(tag.Key, tag.Value);
                 }
             }
-            CloudInsightsAPIManager.IngestMetadata(lakeCategory, metrics);
+            return CloudInsightsAPIManager.IngestMetadata(lakeCategory, metrics);
         }
     }
 }

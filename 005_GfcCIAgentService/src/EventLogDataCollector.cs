@@ -26,9 +26,9 @@ namespace GfcCIAgentService
             try
             {
                 int lastEventLogIndex = Globals.LastEventLogIndex;
-                // Only entries after the saved index are read. The query is deferred: every Count,
-                // Max and injector call walks the log entries again.
-                IEnumerable<EventLogEntry> queryable = new EventLog { Log = "Briririo" }.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((x => x.Index > lastEventLogIndex));
+                // Only entries after the saved index are read, once, so Count, Max and the injectors
+                // all see the same entries even when new ones are written meanwhile.
+                IEnumerable<EventLogEntry> queryable = new EventLog { Log = "Briririo" }.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((x => x.Index > lastEventLogIndex)).ToList();
                 if (queryable.Count<EventLogEntry>() > 0)
                 {
                     // Role matching is a case-insensitive substring test. Edge adds pre-population
@@ -189,8 +189,7 @@ namespace GfcCIAgentService
             {
                 foreach (EventLogEntry el in eventLogEntries)
                 {
-                    // timestamp is the collection time from the local clock, not the time the
-                    // entry was generated.
+                    // timestamp is the time the entry was generated, in UTC.
                     GFCEventLogEntry gfcEvenLogEntry = new GFCEventLogEntry
                     {
                          eventid = el.EventID,
@@ -201,7 +200,7 @@ namespace GfcCIAgentService
                          message = el.Message,
                          gfcrole = Globals.GFCRole.ToLower(),
                          source = el.Source,
-                         timestamp = ToEpoch(DateTime.Now), 
+                         timestamp = ToEpoch(el.TimeGenerated.ToUniversalTime()), 
                          @type = logType
                     };
                     objectList.Add(gfcEvenLogEntry);

@@ -33,12 +33,11 @@ namespace GfcCIAgentService
                 // and sent once more.
                 int LastEventLogIndex = Globals.LastEventLogIndex;
 
-                // The query is deferred, and every consumer below enumerates the log again.
-                // Entries written between those passes can appear in some uploads but not others,
-                // and the Max below can include them.
-                IEnumerable<EventLogEntry> eventLogEntries = from EventLogEntry x in new EventLog { Log = "Briririo" }.Entries
-                                                             where x.Index >= LastEventLogIndex
-                                                             select x;
+                // The entries are read once, so every upload below and the Max see the same
+                // entries even when new ones are written meanwhile.
+                IEnumerable<EventLogEntry> eventLogEntries = (from EventLogEntry x in new EventLog { Log = "Briririo" }.Entries
+                                                              where x.Index >= LastEventLogIndex
+                                                              select x).ToList();
 
                 InjestTUMLogs(eventLogEntries);
 
@@ -57,10 +56,10 @@ namespace GfcCIAgentService
                     InjectEdgeFileTransferData(eventLogEntries);
                 }
 
-                // Max throws InvalidOperationException on an empty sequence, which goes to the
-                // catch and is rethrown, so the index is not advanced. If any helper above throws
-                // first, the index also stays unchanged and the same entries are resent next run.
-                Globals.LastEventLogIndex = eventLogEntries.Max(t => t.Index);
+                // The entry at the saved index is always read again, so finding none means the log
+                // was cleared, and the index starts over at 0. If any helper above throws first,
+                // the index stays unchanged and the same entries are resent next run.
+                Globals.LastEventLogIndex = eventLogEntries.Select(t => t.Index).DefaultIfEmpty(0).Max();
                 PrilaRiaLogger.Instance.log.Information("[EventLogMonitor.Start()]Last event logindex that is logged in CI. LastEventLogIndex : " + Globals.LastEventLogIndex.ToString());
             }
             catch (Exception ex)
@@ -87,10 +86,11 @@ namespace GfcCIAgentService
                 // "Edge" gives that value.
                 string logType = "globalfilecache_" + Globals.GFCRole.ToLower() + ".tum";
 
-                CloudInsightsAPIManager.IngestLogs(GetEventLogModelCollection(
+                if (!CloudInsightsAPIManager.IngestLogs(GetEventLogModelCollection(
                                                     from EventLogEntry x in eventLogEntries
                                                     where x.Source.ToLower() == "tum".ToLower()
-                                                    select x, logType));
+                                                    select x, logType)))
+                    throw new Exception("TUM EventLogs were not accepted by CloudInsights.");
 
             }
             catch (Exception ex)
@@ -108,9 +108,10 @@ namespace GfcCIAgentService
                 string logType = "globalfilecache_" + Globals.GFCRole.ToLower() + ".tservice";
 
                 // Entries with EventID 768 are left out of the TService upload.
-                CloudInsightsAPIManager.IngestLogs(GetEventLogModelCollection((from EventLogEntry x in eventLogEntries
+                if (!CloudInsightsAPIManager.IngestLogs(GetEventLogModelCollection((from EventLogEntry x in eventLogEntries
                                                                                where x.EventID != 768
-                                                                               select x).Where(x => x.Source.ToLower() == "tservice"), logType));
+                                                                               select x).Where(x => x.Source.ToLower() == "tservice"), logType)))
+                    throw new Exception("TService EventLogs were not accepted by CloudInsights.");
             }
             catch (Exception ex)
             {
@@ -192,7 +193,8 @@ namespace GfcCIAgentService
 
                         dataPointList.Add(influxDataFormat);
                     }
-                    CloudInsightsAPIManager.IngestMetadata(GFCLakeCategory.CORE, dataPointList);
+                    if (!CloudInsightsAPIManager.IngestMetadata(GFCLakeCategory.CORE, dataPointList))
+                        throw new Exception("Core file transfer data was not accepted by CloudInsights.");
                 }
             }
             catch (Exception ex)
@@ -200,6 +202,7 @@ namespace GfcCIAgentService
                 string errorMessage = "[InjectCoreFileTransferData] Error occured while injecting Core file transfer data.";
                 PrilaRiaLogger.Instance.log.Error(errorMessage);
                 PrilaRiaLogger.Instance.log.Error(ex.ToString());
+                throw ex;
             }
         }
 
@@ -291,7 +294,8 @@ namespace GfcCIAgentService
 
                         dataPointList.Add(influxDataFormat);
                     }
-                    CloudInsightsAPIManager.IngestMetadata(GFCLakeCategory.EDGE, dataPointList);
+                    if (!CloudInsightsAPIManager.IngestMetadata(GFCLakeCategory.EDGE, dataPointList))
+                        throw new Exception("Edge file transfer data was not accepted by CloudInsights.");
                 }
             }
             catch (Exception ex)
@@ -299,6 +303,7 @@ namespace GfcCIAgentService
                 string errorMessage = "[InjectEdgeFileTransferData] Error occured while injecting Edge file transfer data.";
                 PrilaRiaLogger.Instance.log.Error(errorMessage);
                 PrilaRiaLogger.Instance.log.Error(ex.ToString());
+                throw ex;
             }
         }
 

@@ -29,9 +29,9 @@ namespace GfcCIAgentService
             EventLog eventLog = new EventLog() { Log = "Briririo" };
             try
             {
-                // This query is deferred, so each Count, Max and helper call enumerates the log
-                // again.
-                IEnumerable<EventLogEntry> eventLogEntries = eventLog.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((Func<EventLogEntry, bool>)(x => x.Index > lastFileTransferLogIndex));
+                // The entries are read once, so Count, Max and the helpers all see the same entries
+                // even when new ones are written meanwhile.
+                IEnumerable<EventLogEntry> eventLogEntries = eventLog.Entries.Cast<EventLogEntry>().Where<EventLogEntry>((Func<EventLogEntry, bool>)(x => x.Index > lastFileTransferLogIndex)).ToList();
 
                 if (eventLogEntries.Count() > 0)
                 {

@@ -322,8 +322,8 @@ namespace GfcCIAgentService
         {
             this.fields = new System.Collections.Generic.Dictionary<string, object>();
             this.tags = new System.Collections.Generic.Dictionary<string, string>();
-            // A reading is stamped when the object is created, not when it is sent.
-            timestamp = ToEpoch(DateTime.Now);
+            // A reading is stamped, in UTC, when the object is created, not when it is sent.
+            timestamp = ToEpoch(DateTime.UtcNow);
         }
         /// <summary>
         /// Whole seconds since 1970-01-01, truncated toward zero. The argument's Kind is ignored,

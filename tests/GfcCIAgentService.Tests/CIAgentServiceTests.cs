@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using CloudInsightsIngest;
 using GfcCIAgentService;
 using Microsoft.Win32;
@@ -85,11 +86,13 @@ namespace GfcCIAgentService.Tests
         public void EventLogs_TumTServiceAndPrePopulationEntriesAreSentAsLogs()
         {
             string run = Guid.NewGuid().ToString();
+            long written = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             EventLog.WriteEntry("tum", "tum " + run, EventLogEntryType.Warning, 300);
             EventLog.WriteEntry("tservice", "tservice " + run, EventLogEntryType.Information, 100);
             EventLog.WriteEntry("tservice", "tservice 768 " + run, EventLogEntryType.Information, 768);
             EventLog.WriteEntry("ixdador", "ixdador " + run, EventLogEntryType.Information, 5);
             EventLog.WriteEntry("ixdador", "ixdador 0 " + run, EventLogEntryType.Information, 0);
+            Thread.Sleep(2000);
 
             agent.Service.RunCycle();
 
@@ -97,6 +100,15 @@ namespace GfcCIAgentService.Tests
             Assert.Equal(new[] { "logs.galdalor_gfc.prepopulation", "logs.galdalor_gfc.tservice", "logs.galdalor_gfc.tum" },
                 logs.Select(l => (string)l["type"]).OrderBy(t => t));
             Assert.All(logs, l => Assert.Equal("edge", (string)l["gfcrole"]));
+            // Each log carries the time its entry was written, in Unix seconds.
+            Assert.All(logs, l => Assert.InRange((long)l["timestamp"], written - 1, written + 1));
+        }
+
+        /// <summary>A tum event-280 message of a finished download of plan.docx from the share.</summary>
+        private static string TransferRecord(string share)
+        {
+            return "Result=SUCCESS:ErrorCode=0:Peer=10.0.0.12:TransferType=Download:ModeType=OnDemand:FileLocation=Backend:Backend=fs1:Share=" + share +
+                ":Filename=\\\\?\\TafsMtPt:\\fs1\\" + share + "\\plan.docx:FileType=docx:FileSize=6000000000:BytesTransferred=2048:TransferEfficiencyPerc=75.5:SID=S-1-5-18\n";
         }
 
         [Fact]
@@ -104,8 +116,7 @@ namespace GfcCIAgentService.Tests
         {
             SetRole("core");
             string share = "s" + Guid.NewGuid().ToString("N");
-            string record = "Result=SUCCESS:ErrorCode=0:Peer=10.0.0.12:TransferType=Download:ModeType=OnDemand:FileLocation=Backend:Backend=fs1:Share=" + share +
-                ":Filename=\\\\?\\TafsMtPt:\\fs1\\" + share + "\\plan.docx:FileType=docx:FileSize=6000000000:BytesTransferred=2048:TransferEfficiencyPerc=75.5:SID=S-1-5-18\n";
+            string record = TransferRecord(share);
             EventLog.WriteEntry("FileTransferParser", "EntryTime:2024-01-01 12:00:00 | FileType:docx | Direction:Download | Backend:fs1 | Share:" + share +
                 " | Edge:10.0.0.12 | Count:2 | MinSize:1000 | MaxSize:5000000000 | AvgSize:2000 | AvgTransEff:60", EventLogEntryType.Information, 2);
             EventLog.WriteEntry("tum", "Result=FAILED:Share=" + share + ":broken field", EventLogEntryType.Information, 280);
@@ -193,11 +204,45 @@ namespace GfcCIAgentService.Tests
         }
 
         [Fact]
-        public void Upload_ARefusedBatchReportsFailure()
+        public void Upload_ARefusedBatchReportsFailure_AndItsEntriesAreSentNextCycle()
         {
+            string share = "s" + Guid.NewGuid().ToString("N");
+            EventLog.WriteEntry("tum", TransferRecord(share), EventLogEntryType.Information, 280);
             Globals.ApiKey = "not-the-key";
 
             Assert.False(CloudInsightsAPIManager.IngestMetadata(GFCLakeCategory.AGENT, new System.Collections.Generic.List<object>()));
+            agent.Service.RunCycle();
+            Globals.ApiKey = AgentFixture.ApiKey;
+            agent.Service.RunCycle();
+            Assert.Single(Logs(), l => ((string)l["message"]).Contains("Share=" + share));
+            Assert.Single(Metrics("globalfilecache_edge"), m => (string)m["name"] == "FileTransferDetails" && (string)m["tags"]["Share"] == share);
+        }
+
+        [Fact]
+        public void EventLogMonitor_ARefusedUploadKeepsTheIndex_AndALogWithoutTheSavedEntryStartsItOver()
+        {
+            SetRole("core");
+            int saved = Globals.LastEventLogIndex;
+            try
+            {
+                EventLog.WriteEntry("tum", "tum " + Guid.NewGuid(), EventLogEntryType.Information, 300);
+                int last = new EventLog("Briririo").Entries.Cast<EventLogEntry>().Max(e => e.Index);
+                EventLog.WriteEntry("FileTransferParser", "Count:1", EventLogEntryType.Information, 2);
+                Globals.LastEventLogIndex = last;
+                Globals.ApiKey = "not-the-key";
+                Assert.ThrowsAny<Exception>(() => new EventLogMonitor().Start());
+                Assert.Equal(last, Globals.LastEventLogIndex);
+
+                // As after the log was cleared: no entry at or after the saved index.
+                Globals.ApiKey = AgentFixture.ApiKey;
+                Globals.LastEventLogIndex = last + 1000;
+                new EventLogMonitor().Start();
+                Assert.Equal(0, Globals.LastEventLogIndex);
+            }
+            finally
+            {
+                Globals.LastEventLogIndex = saved;
+            }
         }
     }
 }
