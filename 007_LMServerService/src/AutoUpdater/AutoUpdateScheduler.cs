@@ -129,9 +129,9 @@ namespace LMServerService.AutoUpdater
                         var exePathOld = exeFolder + file.EffectivePath + ".old";
 
                         this.Move(exePath, exePathOld);
-                        this.UpdateFile(exePath, file);
-
                         _rollBackList.Add(exePath);
+
+                        this.UpdateFile(exePath, file);
                     }
 
                     this.SelfRestart();

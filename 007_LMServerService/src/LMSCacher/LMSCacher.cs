@@ -557,15 +557,15 @@ namespace LMServerService.LMSCacher
                         IList<SiteMetricsEntity> resultSiteList = sphSiteMetrics.GetAll<SiteMetricsEntity>(lmsMaster.CustomerID);
 
                         // Zero rows keep the previous in-memory contents. The populated flag is
-                        // still set below.
+                        // set only when the server record was found.
                         if (resultSiteList.Count > 0)
                         {
                             _cacheWorker.EmptyCache();
                             foreach (SiteMetricsEntity item in resultSiteList)
                                 _cacheWorker.Insert(item);
                         }
+                        _isCachePopulated = true;
                     }
-                    _isCachePopulated = true;
                 }
 
             }
