@@ -214,6 +214,7 @@ namespace PSRunner
             }
             Validate(parameter, value);
             parameter.Property.SetValue(cmdlet, value);
+            (cmdlet as PSCmdlet)?.MyInvocation.BoundParameters.Add(parameter.Property.Name, value);
         }
 
         private object ConvertArgument(string text, Type type)

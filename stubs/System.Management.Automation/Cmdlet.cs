@@ -3,6 +3,7 @@
 // writes or asks goes to the host through ICommandRuntime; the host (stubs/PSRunner) binds the
 // parameters and runs BeginProcessing/ProcessRecord/EndProcessing.
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Security;
 
@@ -56,7 +57,16 @@ namespace System.Management.Automation
         }
     }
 
-    public abstract class PSCmdlet : Cmdlet { }
+    public abstract class PSCmdlet : Cmdlet
+    {
+        public InvocationInfo MyInvocation { get; } = new InvocationInfo();
+    }
+
+    /// <summary>The parameters the host bound, by name, with their values.</summary>
+    public class InvocationInfo
+    {
+        public Dictionary<string, object> BoundParameters { get; } = new Dictionary<string, object>();
+    }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class CmdletAttribute : Attribute

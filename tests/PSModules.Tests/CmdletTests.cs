@@ -71,7 +71,11 @@ namespace PSModules.Tests
 
             // -Enabled on a policy whose rules are enabled keeps them enabled.
             Ok(Run("Update-TLNFSPolicy", "docs", "-MatchType", "none", "-Enabled"), "Policy details updated successfully.");
+            // A change without -Enabled keeps the flag; -Enabled:$false alone clears it.
+            Ok(Run("Update-TLNFSPolicy", "docs", "-MatchType", "none"), "Policy details updated successfully.");
             Assert.Matches(@"_matchType\s+: none\s+_isRuleEnabled : True", Run("Get-TLNFSPolicy", "-PolicyName", "docs").Out);
+            Ok(Run("Update-TLNFSPolicy", "docs", "-Enabled:$false"), "Policy details updated successfully.");
+            Assert.Matches(@"_matchType\s+: none\s+_isRuleEnabled : False", Run("Get-TLNFSPolicy", "-PolicyName", "docs").Out);
             Ok(Run("Update-TLNFSPolicyDataMovementParams", "docs", "-FetchInterval", "2", "-FetchStartTime", "06:30"), "updated successfully");
             Assert.Matches(@"Fetch Interval\s+IntervalInHrs : 2\s+StartTime\s+: 06:30", Run("Get-TLNFSPolicyDataMovementParams", "docs").Out);
 
@@ -167,7 +171,10 @@ namespace PSModules.Tests
             Run("Set-TALVETRAThrottling", "-WriteByteMax", "2048", "-WriteByteRate", "512");
             Assert.Matches(@"QOSWriteByteMaxKB\s+: 2048\s+QOSWriteByteRateKB : 512\s+QOSFetchByteMaxKB\s+: 0", Run("Get-TALVETRAThrottling").Out);
             Assert.Contains("Input string was not in a correct format.", Run("Set-TALVETRAThrottling", "1.5").Err);
+            // N declines the reset; Y writes the defaults.
             Run("Reset-TALVETRAThrottling", "N");
+            Assert.Matches(@"QOSWriteByteMaxKB\s+: 2048\s+QOSWriteByteRateKB : 512", Run("Get-TALVETRAThrottling").Out);
+            Run("Reset-TALVETRAThrottling", "Y");
             Assert.Matches(@"QOSWriteByteMaxKB\s+: 1048576\s+QOSWriteByteRateKB : 1024", Run("Get-TALVETRAThrottling").Out);
 
             Ok(Run("Set-TALVETRACacheCleaner", "1", "5", "80", "90"), "Cache cleaner settings modified successfully.");

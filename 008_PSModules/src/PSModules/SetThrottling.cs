@@ -118,7 +118,8 @@ namespace PSModules
     }
 
     /// <summary>
-    /// Writes the fixed default limits. Both Y and N apply the reset, and any other answer throws.
+    /// Writes the fixed default limits on Y. N leaves the limits as they are, and any other answer
+    /// throws.
     /// </summary>
     [Cmdlet(VerbsCommon.Reset, "TALVETRAThrottling")]
     public class ResetThrottling : PSCmdlet
@@ -159,6 +160,8 @@ namespace PSModules
              // rejected.
              if (_resetThrottling == "y" || _resetThrottling == "Y" || _resetThrottling == "n" || _resetThrottling == "N")
             {
+                if (_resetThrottling == "n" || _resetThrottling == "N")
+                    return;
                 // The same argument order as SetThrottling applies, with max before rate for fetch
                 // and flush.
                 m_remote.AddStorageQOSDetails(_writeByteRate, _writeByteMax, _fetchByteMax, _fetchByteRate, _flushByteMax,_flushByteRate);

@@ -108,9 +108,9 @@ namespace PSModules
                     }
 
 
-                    // A switch that was not supplied equals false, so passing only -Position skips
-                    // the field update entirely.
-                    if ((NewName != null) || (MatchType != null) || (Enabled != false))
+                    // Passing only -Position skips the field update entirely. -Enabled:$false
+                    // counts as given.
+                    if ((NewName != null) || (MatchType != null) || MyInvocation.BoundParameters.ContainsKey("Enabled"))
                     {
                         if (String.IsNullOrEmpty(NewName))
                         {
@@ -156,8 +156,8 @@ namespace PSModules
                         }
 
 
-                        // The flag is taken from -Enabled, so leaving the switch out disables the rules.
-                        newPolicy._isRuleEnabled = Enabled;
+                        // The flag is taken from -Enabled when given, else the current one is kept.
+                        newPolicy._isRuleEnabled = MyInvocation.BoundParameters.ContainsKey("Enabled") ? Enabled.IsPresent : currentPolicy._isRuleEnabled;
 
                         //Updating the policy on policy server.
                         var taskUpdatePolicy = Task.Run(async () =>
