@@ -21,9 +21,9 @@ namespace Briririo.Zalvimex.Prime
             dockerConfigManager.write(filePath, section, key, val);
         }
 
-        public static void Read(string filePath, string section, string key)
+        public static string Read(string filePath, string section, string key)
         {
-            dockerConfigManager.Read(filePath, section, key);
+            return dockerConfigManager.Read(filePath, section, key);
         }
 
         /// <summary>
