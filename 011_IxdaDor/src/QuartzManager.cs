@@ -151,7 +151,7 @@ namespace IxdaDor
                     string[] srvIdValue = hklm.OpenSubKey(@"Briririo\tum\Client\Serverdb").GetSubKeyNames();
                     foreach (string x in srvIdValue)
                     {
-                        UNCPathPrefixList.Add(@"\\?\" + cacheMountPointValue + @"\\" + x + "\\" + prePopulationJob.Filters.UNCPath);
+                        UNCPathPrefixList.Add(@"\\?\" + cacheMountPointValue + @"\" + x + "\\" + prePopulationJob.Filters.UNCPath);
                     }
                 }
                 string cronExpression = string.Empty;
@@ -295,14 +295,14 @@ namespace IxdaDor
         }
 
         /// <summary>
-        /// JobKey without a group uses Quartz's default group, but jobs here are added under
-        /// "group1" and their path, so this key does not match them.
+        /// Jobs are added under "group1" and their path, so the job is deleted from each such group.
         /// </summary>
         public void RemoveJobFromScheduler(PrePopulationJob prePopulationJob)
         {
             IScheduler quartzScheduler = ConstructScheduler();
             var job = quartzScheduler.GetJobDetail(new JobKey(prePopulationJob.JobID));
-            quartzScheduler.DeleteJob(new JobKey(prePopulationJob.JobID));
+            foreach (JobKey jobKey in quartzScheduler.GetJobKeys(GroupMatcher<JobKey>.GroupStartsWith("group1")).Result.Where(k => k.Name == prePopulationJob.JobID))
+                quartzScheduler.DeleteJob(jobKey);
         }
 
         private string FrequencyToCronString(JobFrequency objFreq, string startTime)

@@ -42,6 +42,9 @@ namespace IxdaDor.Tests
             var scheduled = quartz.GetJobSchedulerList();
             Assert.Equal(8, scheduled.Count);
             Assert.Equal(5000000000UL, scheduled[0].Filters.LastModifiedTime);
+            // Removing a job removes it under each path it was scheduled for.
+            quartz.RemoveJobFromScheduler(scheduled.First(j => j.JobID == "ONCE"));
+            Assert.Equal(6, quartz.GetJobSchedulerList().Count);
             var missing = new PrePopulationJob("NOPATH", new[] { "*All*" }, new PathFilters("no\\such", "1", "0", "0", "0"), cases[1].Frequency,
                 start.ToString("MMddyyyyHHmmss"), start.AddDays(60).ToString("MMddyyyyHHmmss"));
             Assert.False(quartz.AddJobToScheduler(missing));
