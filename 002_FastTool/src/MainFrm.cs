@@ -1239,9 +1239,8 @@ namespace FastTool
             // search skip that tab.
             if ("Modified file list" == tabCtrlTAFS.SelectedTab.Text)
             {
-                // The item's backslashes are doubled before matching, while the search string is
-                // left as is. A search typed with doubled backslashes, such as "c:\\dir", matches
-                // the item C:\dir. Both sides are uppercased, so matching ignores case.
+                // The item's backslashes are doubled before matching, as findText doubles the
+                // search string's. Both sides are uppercased, so matching ignores case.
                 string Cstr = lstBxDirtyFileList.Items[index].ToString().Replace("\\", "\\\\").ToUpper();
                 searchString = searchString.ToUpper();
                 if (Cstr.Contains(searchString))
@@ -1309,6 +1308,7 @@ namespace FastTool
         private void findText(string searchString,bool bDown)
         {
             int idx=0,i=0,totalItems=0;
+            searchString = searchString.Replace("\\", "\\\\");
             if ("Modified file list" == tabCtrlTAFS.SelectedTab.Text)
             {
                 totalItems = lstBxDirtyFileList.Items.Count;

@@ -1259,135 +1259,135 @@ namespace FastTool
                         break;
 
                     case 9:
-                        if ((retVal & NTCS_FS_UPPER_DATA_FLAGS_TAFS_UPCALL_RESOURCE_INITIALIZED) == NTCS_FS_UPPER_DATA_FLAGS_TAFS_UPCALL_RESOURCE_INITIALIZED)
-                            tooltipinfo += "UPCALL RESOURCE_INITIALIZED | ";
-
-                        break;
-
-                    case 10:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_HARDLINK_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_HARDLINK_UPCALL_PENDING)
                             tooltipinfo += "HARDLINK_UPCALL_PENDING | ";
 
                         break;
 
-                    case 11:
+                    case 10:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_GETLEASE_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_GETLEASE_UPCALL_PENDING)
                             tooltipinfo += "GETLEASE_UPCALL_PENDING | ";
 
                         break;
 
-                    case 12:
+                    case 11:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_FLUSH_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_FLUSH_UPCALL_PENDING)
                             tooltipinfo += "FLUSH_UPCALL_PENDING | ";
 
                         break;
 
-                    case 13:
+                    case 12:
                         // The leading space in some names is part of the displayed text.
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_DROPLEASE_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_DROPLEASE_UPCALL_PENDING)
                             tooltipinfo += " DROPLEASE_UPCALL_PENDING | ";
 
                         break;
 
-                    case 14:
+                    case 13:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_READ_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_READ_UPCALL_PENDING)
                             tooltipinfo += "READ_UPCALL_PENDING | ";
 
                         break;
 
-                    case 15:
+                    case 14:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_COOKIE_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_COOKIE_UPCALL_PENDING)
                             tooltipinfo += " COOKIE_UPCALL_PENDING | ";
 
                         break;
 
-                    case 16:
+                    case 15:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_LOOKUP_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_LOOKUP_UPCALL_PENDING)
                             tooltipinfo += " LOOKUP_UPCALL_PENDING | ";
 
                         break;
 
-                    case 17:
+                    case 16:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_FILE_DATA_NEED_REFRESHED) == NTCS_FS_UPPER_TAFS_FCB_FILE_DATA_NEED_REFRESHED)
                             tooltipinfo += "FILE_DATA_NEED_REFRESHED | ";
 
                         break;
 
-                    case 18:
+                    case 17:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_INITIALIZED_TAFS_RESOURCE) == NTCS_FS_UPPER_TAFS_FCB_INITIALIZED_TAFS_RESOURCE)
                             tooltipinfo += " FCB_INITIALIZED_TAFS_RESOURCE | ";
 
                         break;
 
-                    case 19:
+                    case 18:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_RENAME_LINK_IN_PROGRESS) == NTCS_FS_UPPER_TAFS_FCB_RENAME_LINK_IN_PROGRESS)
                             tooltipinfo += "RENAME_LINK_IN_PROGRESS | ";
 
                         break;
 
-                    case 20:
+                    case 19:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_IGNORE_LEASE_DROP) == NTCS_FS_UPPER_TAFS_FCB_IGNORE_LEASE_DROP)
                             tooltipinfo += "FCB_IGNORE_LEASE_DROP | ";
 
                         break;
 
-                    case 21:
+                    case 20:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_FILESET_DIRECTORY) == NTCS_FS_UPPER_TAFS_FCB_FILESET_DIRECTORY)
                             tooltipinfo += "FCB_FILESET_DIRECTORY | ";
 
                         break;
 
-                    case 22:
+                    case 21:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_RNM_LNK_TARGET_RELE_PENDING) == NTCS_FS_UPPER_TAFS_FCB_RNM_LNK_TARGET_RELE_PENDING)
                             tooltipinfo += " RNM_LNK_TARGET_RELE_PENDING | ";
 
                         break;
 
-                    case 23:
+                    case 22:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_FLUSH_DELETE_PENDING) == NTCS_FS_UPPER_TAFS_FCB_FLUSH_DELETE_PENDING)
                             tooltipinfo += "  FLUSH_DELETE_PENDING | ";
 
                         break;
 
-                    case 24:
+                    case 23:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_BATCH_OPLOCK_GRANTED) == NTCS_FS_UPPER_TAFS_FCB_BATCH_OPLOCK_GRANTED)
                             tooltipinfo += "BATCH_OPLOCK_GRANTED | ";
 
                         break;
 
-                    case 25:
+                    case 24:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_REVALIDATELEASE_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_REVALIDATELEASE_UPCALL_PENDING)
                             tooltipinfo += "REVALIDATELEASE_UPCALL_PENDING | ";
 
                         break;
 
-                    case 26:
+                    case 25:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_LEASE_ACQUIRED) == NTCS_FS_UPPER_TAFS_FCB_LEASE_ACQUIRED)
                             tooltipinfo += "FCB_LEASE_ACQUIRED | ";
 
                         break;
 
-                    case 27:
+                    case 26:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_SYNC_BIT_MODIFIED) == NTCS_FS_UPPER_TAFS_FCB_SYNC_BIT_MODIFIED)
                             tooltipinfo += "SYNC_BIT_MODIFIED | ";
 
                         break;
 
-                    case 28:
+                    case 27:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_OBJECT_INSYNC) == NTCS_FS_UPPER_TAFS_FCB_OBJECT_INSYNC)
                             tooltipinfo += "FCB_OBJECT_INSYNC | ";
 
                         break;
 
-                    case 29:
+                    case 28:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_OBJECT_CACHED) == NTCS_FS_UPPER_TAFS_FCB_OBJECT_CACHED)
                             tooltipinfo += "FCB_OBJECT_CACHED | ";
 
                         break;
 
-                    case 30:
+                    case 29:
                         if ((retVal & NTCS_FS_UPPER_TAFS_FCB_SYNC_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_SYNC_UPCALL_PENDING)
                             tooltipinfo += "SYNC_UPCALL_PENDING | ";
+
+                        break;
+
+                    case 30:
+                        if ((retVal & NTCS_FS_UPPER_TAFS_FCB_ASYNC_UPCALL_PENDING) == NTCS_FS_UPPER_TAFS_FCB_ASYNC_UPCALL_PENDING)
+                            tooltipinfo += "ASYNC_UPCALL_PENDING | ";
 
                         break;
 

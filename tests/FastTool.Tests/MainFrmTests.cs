@@ -33,7 +33,7 @@ public class MainFrmTests : IDisposable
         File.WriteAllText(Path.Combine(dir, "tafsState.xml"), "<TAFSFsdStateInfo><TAFSFsdGlobalInfo>" +
             "<NTCSFsdFlags>0x00000021</NTCSFsdFlags><MaxWGBytes>5242880</MaxWGBytes></TAFSFsdGlobalInfo>" +
             "<TAFSFsdVCBInfo><VCBOpenCount>3</VCBOpenCount></TAFSFsdVCBInfo><TAFSFsdFCBRootInfo>" +
-            "<TAFSFsdFCBInfo id=\"1\"><FCBFlags>0x00000008</FCBFlags><PtrCCBList><PtrCCB0>" +
+            "<TAFSFsdFCBInfo id=\"1\"><FCBFlags>0x00000008</FCBFlags><TAFSFCBFlags>0x20000108</TAFSFCBFlags><PtrCCBList><PtrCCB0>" +
             "<PtrObjectName>\\fs1\\docs\\report.docx</PtrObjectName><CCBFlags>0x90000022</CCBFlags></PtrCCB0></PtrCCBList></TAFSFsdFCBInfo>" +
             "<TAFSFsdFCBInfo id=\"2\"><PtrCCBList><PtrCCB0><CCBFlags>0x0</CCBFlags></PtrCCB0></PtrCCBList></TAFSFsdFCBInfo>" +
             "</TAFSFsdFCBRootInfo><LogHeader><LogVersion>1</LogVersion></LogHeader><LogData>" +
@@ -193,14 +193,15 @@ public class MainFrmTests : IDisposable
     }
 
     [Fact]
-    public void Xml_CcbFlagsTooltipNamesTheFourHighFlags()
+    public void Xml_CcbAndTafsFcbFlagsTooltipsNameTheirHighFlags()
     {
         ViewXml();
         TreeNode entry = Get<TreeView>("trVwXML").Nodes[0].Nodes[2].Nodes[0];
         Get<TreeView>("trVwXML").SelectedNode = entry;
-        TreeNode ccbFlags = entry.Nodes[1].Nodes[0].Nodes[1];
+        TreeNode ccbFlags = entry.Nodes[2].Nodes[0].Nodes[1];
         Assert.Equal("CCBFlags", ccbFlags.Text);
         Assert.Equal("CCB_OPENED_FOR_WRITE_THROUGH | CCB_MODIFIED | CCB_DIRECTORY | CCB_TUMSVC_OPEN ", Tooltip(ccbFlags));
+        Assert.Equal("SETATTR_UPCALL_PENDING | HARDLINK_UPCALL_PENDING | ASYNC_UPCALL_PENDING ", Tooltip(entry.Nodes[1]));
     }
 
     [Fact]
@@ -217,6 +218,8 @@ public class MainFrmTests : IDisposable
         Assert.Equal(new[] { second }, list.SelectedIndices.Cast<int>());
         Call("mnuEditFindPrev_Click");
         Assert.Equal(new[] { first }, list.SelectedIndices.Cast<int>());
+        Answer(() => Call("mnuEditFind_Click"), f => { f.Controls.Find("txtFind", true)[0].Text = @"fs2\c"; Click(f, "&Find"); });
+        Assert.Equal(new[] { list.Items.IndexOf(@"L:\fs2\c.txt") }, list.SelectedIndices.Cast<int>());
 
         ViewXml();
         Answer(() => Call("mnuEditFind_Click"), f => { f.Controls.Find("txtFind", true)[0].Text = "report"; Click(f, "&Find"); });
